@@ -43,6 +43,11 @@ namespace SBGVisuals
         public static ConfigEntry<bool> AnisoOn;
         public static ConfigEntry<int> AnisoLevel;
         public static ConfigEntry<QueuedFramesMode> QueuedFrames;
+        public static ConfigEntry<UpscalerChoice> Upscaler;
+        public static ConfigEntry<float> FsrSharpness;
+        public static ConfigEntry<bool> Fsr3Probe, Fsr3Debug;
+        public static ConfigEntry<Fsr3Mode> Fsr3ProbeMode;
+        public static ConfigEntry<string> Fsr3MotionScale;
         public static ConfigEntry<bool> FlyoverOn;
         public static ConfigEntry<bool> LodOn;
         public static ConfigEntry<float> LodMul;
@@ -234,6 +239,13 @@ namespace SBGVisuals
             Aa = E(c, S1, "AntiAliasingMode", AaChoice.SMAA,
                 "Off, FXAA, SMAA or TAA. In this build the FXAA and STP shaders are stripped, so SMAA is the one that works. TAA is ignored by URP while MSAA is on.");
             AaQ = E(c, S1, "SmaaQuality", FxQuality.High, "SMAA quality: Low, Medium or High.");
+            Upscaler = E(c, S1, "Upscaler", UpscalerChoice.Game,
+                "How the scaled render reaches the screen: Game = the game's own, Linear, FSR1, STP or FSR3.");
+            FsrSharpness = F(c, S1, "FsrSharpness", 0.5f, "Sharpening for FSR1 and FSR3, 0 to 1.", 0f, 1f);
+            Fsr3Probe = Tg(c, S1, "Fsr3ProbeEnabled", false, "FSR3 test passes that check the motion vectors and the frame before FSR3 runs.");
+            Fsr3ProbeMode = E(c, S1, "Fsr3ProbeMode", Fsr3Mode.AfterPost, "Where the FSR3 test passes run: AfterPost, BeforePost, BeforePostAfterPass or MotionView.");
+            Fsr3MotionScale = Tx(c, S1, "Fsr3MotionScale", "auto", "Motion vector scale for FSR3: auto, or two factors such as -1,-1.");
+            Fsr3Debug = Tg(c, S1, "Fsr3DebugLog", false, "Log FSR3 inputs and outputs once a second.");
             AnisoOn = Tg(c, S1, "AnisotropicEnabled", true, "Force anisotropic filtering.");
             // 16 is both the default and the highest allowed level.
             AnisoLevel = IL(c, S1, "AnisotropicLevel", 16, "Anisotropic filtering level.", 2, 4, 8, 16);

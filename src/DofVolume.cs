@@ -54,7 +54,7 @@ namespace SBGVisuals
             // fades out.
             CameraModuleType module = cam != null && !blocked ? CameraModuleController.CurrentModuleType : CameraModuleType._None_;
             float want = 0f, tgtLen = 50f, tgtAp = 5.6f, tgtFoc = focus;
-            if (module == CameraModuleType.PHOTO_MODULE && PhotoWanted)
+            if (module == CameraModuleType.Photo && PhotoWanted)
             {
                 want = 1f;
                 tgtLen = 100f;
@@ -65,7 +65,7 @@ namespace SBGVisuals
                 if (Cfg.PhotoFocusDistance.Value > 0f) tgtFoc = Cfg.PhotoFocusDistance.Value;
                 else { Vector3 p; tgtFoc = PlayerPos(out p) ? Vector3.Distance(cam.transform.position, p) : focus; } // no player: hold
             }
-            else if (module == CameraModuleType.FOURTH_PERSON && TiltWanted)
+            else if (module == CameraModuleType.Overview && TiltWanted)
             {
                 want = 1f;
                 tgtLen = 300f;

@@ -14,7 +14,6 @@ using FidelityFX.FSR3;
 using Unity.Collections;
 using UnityEngine;
 using UnityEngine.Rendering;
-using Rt = SBGVisuals.SBGVisuals;
 
 namespace SBGVisuals;
 

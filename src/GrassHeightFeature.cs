@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using Pure;
+using static SBGVisuals.Pure;
 using UnityEngine;
 
 namespace SBGVisuals;
@@ -86,8 +86,8 @@ internal sealed class GrassHeightFeature : Feature
                 var layers = Layers(r);
                 // One height per layer slot, in the order x, y, z, w.
                 var sh = new[] { stock.x, stock.y, stock.z, stock.w };
-                var rough = PureCam.RoughLayers(layers.Item1, sh, PureCam.ParseKeywords(Cfg.GrassRoughWords.Value));
-                var hs = PureCam.LayerHeights(sh, rough, Cfg.GrassRoughHeight.Value);
+                var rough = Pure.RoughLayers(layers.Item1, sh, Pure.ParseKeywords(Cfg.GrassRoughWords.Value));
+                var hs = Pure.LayerHeights(sh, rough, Cfg.GrassRoughHeight.Value);
                 h = new Vector4(hs[0], hs[1], hs[2], hs[3]);
                 if (logged.Add(r.GetInstanceID()))
                 {
@@ -99,9 +99,9 @@ internal sealed class GrassHeightFeature : Feature
                     Rt.Log.LogInfo("A14 grass layers on terrain '" + r.name + "':" + note);
                 }
             }
-            // Writes only when some component differs beyond PureCam.Same, so unchanged blocks are
+            // Writes only when some component differs beyond Pure.Same, so unchanged blocks are
             // left untouched.
-            if (!Pure.PureCam.Same(b.GetVector(SplatHeight).x, h.x) || !Pure.PureCam.Same(b.GetVector(SplatHeight).y, h.y) || !Pure.PureCam.Same(b.GetVector(SplatHeight).z, h.z) || !Pure.PureCam.Same(b.GetVector(SplatHeight).w, h.w)) b.SetVector(SplatHeight, h);
+            if (!Pure.Same(b.GetVector(SplatHeight).x, h.x) || !Pure.Same(b.GetVector(SplatHeight).y, h.y) || !Pure.Same(b.GetVector(SplatHeight).z, h.z) || !Pure.Same(b.GetVector(SplatHeight).w, h.w)) b.SetVector(SplatHeight, h);
         }
     }
 

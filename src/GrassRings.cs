@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
-using Pure;
+using static SBGVisuals.Pure;
 using UnityEngine;
 
 namespace SBGVisuals;
@@ -124,10 +124,10 @@ internal static class GrassRings
         bool distOn = update && Cfg.GrassDistOn.Value;
         bool flyover = distOn && SBGVisuals.Rt.Flyover;
 
-        var next = PureCam.BuildGrassRings(baseRings, g.tileSize,
+        var next = Pure.BuildGrassRings(baseRings, g.tileSize,
             densOn ? Cfg.GrassDens.Value : 1f,
-            distOn ? PureCam.FlyoverValue(flyover, Cfg.GrassDist.Value, 3f) : 1f,
-            distOn ? PureCam.FlyoverValue(flyover, Cfg.GrassFadeEnd.Value, 160f) : 0f);
+            distOn ? Pure.FlyoverValue(flyover, Cfg.GrassDist.Value, 3f) : 1f,
+            distOn ? Pure.FlyoverValue(flyover, Cfg.GrassFadeEnd.Value, 160f) : 0f);
         // A result equal to stock needs no work when nothing is installed; any other result needs
         // none when it equals what is installed.
         bool sameBase = SameRings(next, baseRings);
@@ -286,7 +286,7 @@ internal static class GrassRings
               .Append(" density=").Append(a[i].bladeDensity)
               .Append(" thickness=").Append(a[i].thicknessScale.ToString("0.##"))
               .Append(" segments=").Append(a[i].bladeSegments)
-              .Append(" worstCaseTiles=").Append(PureCam.WorstCaseTiles(a[i].nearDist, a[i].farDist, owned.tileSize).ToString("0"))
+              .Append(" worstCaseTiles=").Append(Pure.WorstCaseTiles(a[i].nearDist, a[i].farDist, owned.tileSize).ToString("0"))
               .Append(" (cap ").Append(1000).Append(")\n");
         }
     }

@@ -1,3 +1,4 @@
+using System;
 using System.Reflection;
 using Game.Rendering.Fog;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using System.Text;
 using Game.Rendering.Fog;
-using Pure;
+using static SBGVisuals.Pure;
 using UnityEngine;
 using UnityEngine.Rendering;
 namespace SBGVisuals;
@@ -48,7 +48,7 @@ internal sealed class HazeFeature : Feature
     protected override void Apply()
     {
         var stock = Stock();
-        float tintStrength = Pure.PureCam.Clamp(Cfg.HazeTintStrength.Value, 0f, 1f, 0f);
+        float tintStrength = Pure.Clamp(Cfg.HazeTintStrength.Value, 0f, 1f, 0f);
         var tint = Cfg.HazeTint.Value;
         var tod = Tod.State;
         // Stock is tinted first, then pulled toward the time-of-day haze. Example: stock 0.6, tint
@@ -57,14 +57,14 @@ internal sealed class HazeFeature : Feature
         float g1 = Mathf.Lerp(Mathf.Lerp(stock.G, tint.g, tintStrength), tod.HazeG, tod.HazeW);
         float b1 = Mathf.Lerp(Mathf.Lerp(stock.B, tint.b, tintStrength), tod.HazeB, tod.HazeW);
         // Start and end factors are held to 0.3..1 before the distances are derived.
-        PureHaze.HazeDistances(stock.Start, stock.End,
-            PureCam.Clamp(Cfg.HazeStart.Value, 0.3f, 1f, 1f),
-            PureCam.Clamp(Cfg.HazeEnd.Value, 0.3f, 1f, 1f),
+        Pure.HazeDistances(stock.Start, stock.End,
+            Pure.Clamp(Cfg.HazeStart.Value, 0.3f, 1f, 1f),
+            Pure.Clamp(Cfg.HazeEnd.Value, 0.3f, 1f, 1f),
             tod.HazeScale, Cfg.HazeMaxEnd.Value,
             out float s1, out float e1);
         var raw = new HazeValues(s1, e1, r1, g1, b1,
-            stock.A + Pure.PureCam.Clamp(Cfg.HazeAlpha.Value, 0f, 0.5f, 0f));
-        var wanted = PureHaze.ClampHaze(stock, raw);
+            stock.A + Pure.Clamp(Cfg.HazeAlpha.Value, 0f, 0.5f, 0f));
+        var wanted = Pure.ClampHaze(stock, raw);
         var fog = OwnVolume.Comp<EnvironmentFogOverride>();
         fog.fogStart.Override(wanted.Start);
         fog.fogEnd.Override(wanted.End);

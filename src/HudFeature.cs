@@ -1,6 +1,5 @@
 using System;
 using BepInEx.Configuration;
-using Pure;
 using UnityEngine;
 namespace SBGVisuals;
 

@@ -21,7 +21,7 @@ namespace SBGVisuals
         /// Frame from which a pending re-apply may be taken, and the reason it was requested.
         private static int dirtyFrame;
         private static string dirtyWhy = "";
-        public static bool Flyover { get { return Cfg.FlyoverOn.Value && CourseManager.MatchState == MatchState.Flyover; } }
+        public static bool Flyover { get { return Cfg.FlyoverOn.Value && CourseManager.MatchState == MatchState.HoleFlyover; } }
         /// <summary>
         /// Only the first request is kept until it is taken; later calls keep the earlier frame and
         /// reason. The +1 puts the re-apply on the next frame at the earliest. Exceptions are

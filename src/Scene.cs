@@ -74,6 +74,7 @@ namespace SBGVisuals
         }
     }
 
+    public enum KeyAct { None, Toggle, NextTime, NextWeather, FirstPerson, Bench, Screenshot, Photo, NextFilter }
     public static class PureLight
     {
         // Length of the dusk ramp and of the envelope's fade share.
@@ -362,8 +363,6 @@ namespace SBGVisuals
             }
             return n;
         }
-
-        public enum KeyAct { None, Toggle, NextTime, NextWeather, FirstPerson, Bench, Screenshot, Photo, NextFilter }
 
         // Maps a key press and its modifiers to an action; a key set to 0
         // is off and an Alt chord never fires one. Caller filters key-down

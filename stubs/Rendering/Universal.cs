@@ -1,0 +1,196 @@
+// Stand-in for URP (UnityEngine.Rendering.Universal): the pipeline asset, per-camera data, the
+// renderer and its pass queue, the frame data a render-graph pass reads, and the volume
+// components the plug-in overrides. Settings keep what is set; the renderer only queues passes.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Experimental.Rendering;
+using UnityEngine.Rendering.RenderGraphModule;
+
+namespace UnityEngine.Rendering.Universal
+{
+    public enum AntialiasingMode { None, FastApproximateAntialiasing, SubpixelMorphologicalAntiAliasing, TemporalAntiAliasing }
+    public enum AntialiasingQuality { Low, Medium, High }
+    public enum UpscalingFilterSelection { Auto, Linear, Point, FSR, STP }
+    public enum CameraRenderType { Base, Overlay }
+    public enum ShadowResolution { _256 = 256, _512 = 512, _1024 = 1024, _2048 = 2048, _4096 = 4096, _8192 = 8192 }
+    public enum DepthOfFieldMode { Off, Gaussian, Bokeh }
+    [Flags] public enum ScriptableRenderPassInput { None = 0, Depth = 1, Normal = 2, Color = 4, Motion = 8 }
+    public enum RenderPassEvent
+    {
+        BeforeRendering = 0, BeforeRenderingShadows = 50, BeforeRenderingPrePasses = 150, BeforeRenderingOpaques = 250,
+        AfterRenderingOpaques = 300, BeforeRenderingSkybox = 350, AfterRenderingSkybox = 400, BeforeRenderingTransparents = 450,
+        AfterRenderingTransparents = 500, BeforeRenderingPostProcessing = 550, AfterRenderingPostProcessing = 600, AfterRendering = 1000
+    }
+
+    public class UniversalRenderPipelineAsset : RenderPipelineAsset
+    {
+        public float renderScale { get; set; } = 1f;
+        public int msaaSampleCount { get; set; } = 1;
+        public UpscalingFilterSelection upscalingFilter { get; set; }
+        public float fsrSharpness { get; set; } = 0.92f;
+        public bool fsrOverrideSharpness { get; set; }
+        public int colorGradingLutSize { get; set; } = 32;
+        public float shadowDistance { get; set; } = 50f;
+        public int mainLightShadowmapResolution { get; set; } = 2048;
+        public int shadowCascadeCount { get; set; } = 4;
+        public bool supportsHDR { get; set; } = true;
+        /// <summary>The renderers this asset lists; URP keeps them in a private array.</summary>
+        internal ScriptableRendererData[] m_RendererDataList = new ScriptableRendererData[0];
+    }
+
+    public abstract class ScriptableRendererFeature : ScriptableObject
+    {
+        public bool isActive { get; private set; } = true;
+        public void SetActive(bool v) => isActive = v;
+        public virtual void Create() { }
+    }
+
+    public class ScriptableRendererData : ScriptableObject
+    {
+        public List<ScriptableRendererFeature> rendererFeatures { get; } = new List<ScriptableRendererFeature>();
+    }
+
+    public abstract class ScriptableRenderPass
+    {
+        public RenderPassEvent renderPassEvent { get; set; }
+        public ScriptableRenderPassInput input { get; private set; }
+        public bool requiresIntermediateTexture { get; set; }
+        public void ConfigureInput(ScriptableRenderPassInput i) => input = i;
+        public virtual void RecordRenderGraph(RenderGraph renderGraph, ContextContainer frameData) { }
+    }
+
+    public class ScriptableRenderer
+    {
+        public List<ScriptableRenderPass> Queued { get; } = new List<ScriptableRenderPass>();
+        public void EnqueuePass(ScriptableRenderPass p) => Queued.Add(p);
+    }
+
+    public class UniversalRenderer : ScriptableRenderer
+    {
+        public static TextureHandle CreateRenderGraphTexture(RenderGraph g, RenderTextureDescriptor d, string name, bool clear,
+            FilterMode filterMode = FilterMode.Point, TextureWrapMode wrapMode = TextureWrapMode.Clamp)
+            => g.CreateTexture(new TextureDesc(d) { name = name, clearBuffer = clear, filterMode = filterMode, wrapMode = wrapMode });
+    }
+
+    public class UniversalAdditionalCameraData : MonoBehaviour
+    {
+        public AntialiasingMode antialiasing { get; set; }
+        public AntialiasingQuality antialiasingQuality { get; set; } = AntialiasingQuality.High;
+        public bool renderPostProcessing { get; set; } = true;
+        public CameraRenderType renderType { get; set; }
+        public List<Camera> cameraStack { get; } = new List<Camera>();
+        public ScriptableRenderer scriptableRenderer { get; set; } = new UniversalRenderer();
+    }
+
+    public static class CameraExtensions
+    {
+        public static UniversalAdditionalCameraData GetUniversalAdditionalCameraData(this Camera cam)
+            => cam.GetComponent<UniversalAdditionalCameraData>() ?? cam.gameObject.AddComponent<UniversalAdditionalCameraData>();
+    }
+
+    public class UniversalRenderPipeline : RenderPipeline
+    {
+        public static UniversalRenderPipelineAsset asset => GraphicsSettings.currentRenderPipeline as UniversalRenderPipelineAsset;
+
+        /// <summary>Renders one camera into destination; here the frame is blank.</summary>
+        public class SingleCameraRequest : IRenderRequest
+        {
+            public RenderTexture destination { get; set; }
+            public int mipLevel { get; set; }
+            public void Render(Camera cam) { if (destination) destination.Create(); }
+        }
+    }
+
+    public class UniversalCameraData
+    {
+        public Camera camera { get; set; }
+        public RenderTextureDescriptor cameraTargetDescriptor = new RenderTextureDescriptor(1920, 1080);
+        public AntialiasingMode antialiasing { get; set; }
+        public bool postProcessEnabled { get; set; } = true;
+        public bool isHdrEnabled { get; set; } = true;
+        public float renderScale { get; set; } = 1f;
+        public bool resolveFinalTarget { get; set; } = true;
+        public UpscalingFilterSelection upscalingFilter { get; set; }
+        public bool IsSTPEnabled() => upscalingFilter == UpscalingFilterSelection.STP;
+        public bool IsTemporalAAEnabled() => antialiasing == AntialiasingMode.TemporalAntiAliasing;
+    }
+
+    public class UniversalResourceData
+    {
+        public TextureHandle cameraColor { get; set; }
+        public TextureHandle activeColorTexture { get; set; }
+        public TextureHandle cameraDepthTexture { get; set; }
+        public TextureHandle cameraOpaqueTexture { get; set; }
+        public TextureHandle motionVectorColor { get; set; }
+        public bool isActiveTargetBackBuffer { get; set; }
+    }
+
+    public class UniversalRenderingData { public CullingResults cullResults { get; set; } }
+    public class UniversalLightData { public int mainLightIndex { get; set; } = -1; }
+
+    public static class RenderingUtils
+    {
+        public static DrawingSettings CreateDrawingSettings(List<ShaderTagId> tags, UniversalRenderingData rd, UniversalCameraData cd, UniversalLightData ld, SortingCriteria s)
+            => new DrawingSettings { sorting = s };
+        public static DrawingSettings CreateDrawingSettings(ShaderTagId tag, UniversalRenderingData rd, UniversalCameraData cd, UniversalLightData ld, SortingCriteria s)
+            => new DrawingSettings { sorting = s };
+    }
+
+    // Volume components ------------------------------------------------------------------------
+
+    public class Bloom : VolumeComponent
+    {
+        public MinFloatParameter intensity { get; } = new MinFloatParameter(0f, 0f);
+        public ClampedFloatParameter scatter { get; } = new ClampedFloatParameter(0.7f, 0f, 1f);
+        public BoolParameter highQualityFiltering { get; } = new BoolParameter(false);
+    }
+    public class ColorAdjustments : VolumeComponent
+    {
+        public FloatParameter postExposure { get; } = new FloatParameter(0f);
+        public ClampedFloatParameter contrast { get; } = new ClampedFloatParameter(0f, -100f, 100f);
+        public ClampedFloatParameter saturation { get; } = new ClampedFloatParameter(0f, -100f, 100f);
+        public ColorParameter colorFilter { get; } = new ColorParameter(Color.white);
+    }
+    public class WhiteBalance : VolumeComponent
+    {
+        public ClampedFloatParameter temperature { get; } = new ClampedFloatParameter(0f, -100f, 100f);
+        public ClampedFloatParameter tint { get; } = new ClampedFloatParameter(0f, -100f, 100f);
+    }
+    public class Vignette : VolumeComponent
+    {
+        public ClampedFloatParameter intensity { get; } = new ClampedFloatParameter(0f, 0f, 1f);
+    }
+    public class ColorLookup : VolumeComponent
+    {
+        public TextureParameter texture { get; } = new TextureParameter(null);
+        public ClampedFloatParameter contribution { get; } = new ClampedFloatParameter(0f, 0f, 1f);
+    }
+    public class DepthOfField : VolumeComponent
+    {
+        public EnumParameter<DepthOfFieldMode> mode { get; } = new EnumParameter<DepthOfFieldMode>(DepthOfFieldMode.Off);
+        public MinFloatParameter focusDistance { get; } = new MinFloatParameter(10f, 0.1f);
+        public ClampedFloatParameter focalLength { get; } = new ClampedFloatParameter(50f, 1f, 300f);
+        public ClampedFloatParameter aperture { get; } = new ClampedFloatParameter(5.6f, 1f, 32f);
+    }
+    public class ScreenSpaceLensFlare : VolumeComponent
+    {
+        public MinFloatParameter intensity { get; } = new MinFloatParameter(0f, 0f);
+        public ColorParameter tintColor { get; } = new ColorParameter(Color.white);
+    }
+}
+
+namespace UnityEngine.Rendering
+{
+    /// <summary>Spatial-temporal post-processing upscaler.</summary>
+    public static class STP
+    {
+        public static bool IsSupported() => SystemInfo.supportsComputeShaders;
+        [Serializable]
+        public class RuntimeResources : IRenderPipelineGraphicsSettings
+        {
+            public ComputeShader setupCS { get; set; }
+            public ComputeShader preTaaCS { get; set; }
+            public ComputeShader taaCS { get; set; }
+        }
+    }
+}
