@@ -100,6 +100,7 @@ public class CameraModule : MonoBehaviour
 {
     public float Pitch { get; private set; }
     public float Yaw { get; private set; }
+    public float FieldOfView { get; set; } = 60f;
     public void SetPitch(float v) => Pitch = v;
     public void SetYaw(float v) => Yaw = v;
 }
@@ -112,6 +113,15 @@ public class FirstPersonCameraModule : CameraModule
     public void CancelFovOverrideInstantly() => FovOverride = null;
 }
 public class OrbitCameraModule : CameraModule { }
+/// <summary>The game's wind: its current vector and the top speed it reaches.</summary>
+public class WindManager : MonoBehaviour
+{
+    public static WindManager Instance { get; set; }
+    public Vector3 Wind { get; set; }
+    public float MaxWindSpeed { get; set; } = 10f;
+}
+/// <summary>The game's marker for a screen-space planar reflection surface.</summary>
+public class SsprPlaneObject : MonoBehaviour { }
 
 public static class PlayerMovement
 {

@@ -3,27 +3,22 @@
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
 
-namespace HTraceAO.Rendering
+namespace HTraceAO.Rendering.Shared.Globals
 {
     public enum AmbientOcclusionMode { Ssao, Gtao, Rtao }
     public enum URPInjectionPoint { BeforeOpaque, AfterAmbientOcclusion, AfterOpaque }
-}
-
-namespace HTraceAO.Rendering.Shared.Globals
-{
     public enum GTAOResolutionMode { Full, Half, Quarter }
     public enum GTAODenoisingMode { No, Spatial, Temporal }
 }
 
 namespace HTraceAO.Rendering.URP.Infrastructure
 {
-    using HTraceAO.Rendering;
     using HTraceAO.Rendering.Shared.Globals;
 
     public class HTraceAOVolume : VolumeComponent
     {
         public BoolParameter Enable { get; } = new BoolParameter(false);
-        public EnumParameter<AmbientOcclusionMode> AmbientOcclusionMode { get; } = new EnumParameter<AmbientOcclusionMode>(Rendering.AmbientOcclusionMode.Gtao);
+        public EnumParameter<AmbientOcclusionMode> AmbientOcclusionMode { get; } = new EnumParameter<AmbientOcclusionMode>(Shared.Globals.AmbientOcclusionMode.Gtao);
         public EnumParameter<URPInjectionPoint> InjectionPoint { get; } = new EnumParameter<URPInjectionPoint>(URPInjectionPoint.AfterOpaque);
         public BoolParameter ReconstructNormals { get; } = new BoolParameter(false);
         public EnumParameter<GTAOResolutionMode> GTAOResolution { get; } = new EnumParameter<GTAOResolutionMode>(GTAOResolutionMode.Half);

@@ -17,5 +17,7 @@ namespace Unity.Collections
         public T[] ToArray() => MemoryMarshal.Cast<byte, T>(bytes.AsSpan()).ToArray();
         public void CopyTo(T[] dst) => MemoryMarshal.Cast<byte, T>(bytes.AsSpan()).CopyTo(dst);
         public void Dispose() { }
+        public static void Copy(NativeArray<T> src, int srcIndex, T[] dst, int dstIndex, int length) => MemoryMarshal.Cast<byte, T>(src.bytes.AsSpan()).Slice(srcIndex, length).CopyTo(dst.AsSpan(dstIndex));
+        public static void Copy(NativeArray<T> src, T[] dst, int length) => Copy(src, 0, dst, 0, length);
     }
 }

@@ -30,6 +30,7 @@ namespace UnityEngine.Rendering.RenderGraphModule
         public MSAASamples msaaSamples;
         public TextureDimension dimension;
         public TextureDesc(int w, int h) : this() { width = w; height = h; slices = 1; msaaSamples = MSAASamples.None; dimension = TextureDimension.Tex2D; }
+        public TextureDesc(int w, int h, bool dynamicResolution, bool xrReady) : this(w, h) { }
         public TextureDesc(RenderTextureDescriptor d) : this(d.width, d.height) { colorFormat = format = d.graphicsFormat; }
         public Vector2Int CalculateFinalDimensions() => new Vector2Int(width, height);
     }

@@ -69,6 +69,14 @@ namespace UnityEngine.Rendering
             get => c == null ? 0f : c[rgb * 9 + coefficient];
             set { if (c == null) c = new float[27]; c[rgb * 9 + coefficient] = value; }
         }
+        public static bool operator ==(SphericalHarmonicsL2 a, SphericalHarmonicsL2 b)
+        {
+            for (int i = 0; i < 3; i++) for (int k = 0; k < 9; k++) if (a[i, k] != b[i, k]) return false;
+            return true;
+        }
+        public static bool operator !=(SphericalHarmonicsL2 a, SphericalHarmonicsL2 b) => !(a == b);
+        public override bool Equals(object o) => o is SphericalHarmonicsL2 s && s == this;
+        public override int GetHashCode() => 0;
         public static SphericalHarmonicsL2 operator *(SphericalHarmonicsL2 a, float s)
         {
             var r = new SphericalHarmonicsL2();

@@ -33,6 +33,9 @@ namespace UnityEngine.Rendering.Universal
         public float shadowDistance { get; set; } = 50f;
         public int mainLightShadowmapResolution { get; set; } = 2048;
         public int shadowCascadeCount { get; set; } = 4;
+        public float cascade2Split { get; set; } = 0.25f;
+        public Vector2 cascade3Split { get; set; } = new Vector2(0.1f, 0.3f);
+        public Vector3 cascade4Split { get; set; } = new Vector3(0.067f, 0.2f, 0.467f);
         public bool supportsHDR { get; set; } = true;
         /// <summary>The renderers this asset lists; URP keeps them in a private array.</summary>
         internal ScriptableRendererData[] m_RendererDataList = new ScriptableRendererData[0];

@@ -159,6 +159,11 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> into) => gameObject.GetComponentsInChildren(includeInactive, into);
         public T GetComponentInParent<T>(bool includeInactive = false) => gameObject.GetComponentInParent<T>(includeInactive);
+        public Component GetComponentInParent(Type t, bool includeInactive)
+        {
+            for (var p = transform; p != null; p = p.parent) { var c = p.gameObject.GetComponent(t); if (c != null) return c; }
+            return null;
+        }
     }
 
     public class Behaviour : Component
@@ -191,6 +196,7 @@ namespace UnityEngine
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
         public Transform parent { get => parent0; set => SetParent(value); }
+        public Transform root => parent0 == null ? this : parent0.root;
         public int childCount => children.Count;
         public Transform GetChild(int i) => children[i];
         public void SetParent(Transform p, bool worldPositionStays = true)

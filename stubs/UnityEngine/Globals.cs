@@ -119,9 +119,12 @@ namespace UnityEngine
     public class GUIStyle
     {
         public int fontSize { get; set; }
+        public GUIStyleState normal { get; } = new GUIStyleState();
         public GUIStyle() { }
-        public GUIStyle(GUIStyle other) { fontSize = other.fontSize; }
+        public GUIStyle(GUIStyle other) { fontSize = other.fontSize; normal.textColor = other.normal.textColor; }
     }
+
+    public class GUIStyleState { public Color textColor { get; set; } = Color.white; }
 
     public class GUISkin
     {

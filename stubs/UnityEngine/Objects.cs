@@ -26,6 +26,7 @@ namespace UnityEngine
     {
         public static Camera main { get; set; }
         public float fieldOfView { get; set; } = 60f;
+        public Matrix4x4 nonJitteredProjectionMatrix { get; set; } = Matrix4x4.identity;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
         public float aspect { get; set; } = 16f / 9f;
@@ -129,7 +130,14 @@ namespace UnityEngine
         public bool isEmitting => isPlaying;
         public void Play() => isPlaying = true;
         public void Stop() => isPlaying = false;
+        /// <summary>Unity hands out module structs that write through to the system; here they are the stores themselves.</summary>
+        public MainModule main { get; } = new MainModule();
+        public VelocityOverLifetimeModule velocityOverLifetime { get; } = new VelocityOverLifetimeModule();
+        public class MainModule { public int maxParticles { get; set; } = 1000; public float startSpeed { get; set; } = 5f; public Color startColor { get; set; } = Color.white; }
+        public class VelocityOverLifetimeModule { public float x { get; set; } public float y { get; set; } public float z { get; set; } }
     }
+
+    public class ParticleSystemRenderer : Renderer { }
 
     public class LODGroup : Component
     {
@@ -278,6 +286,9 @@ namespace UnityEngine
         public TextureFormat format { get; }
         public Texture2D(int w, int h) : this(w, h, TextureFormat.RGBA32, false) { }
         public Texture2D(int w, int h, TextureFormat f, bool mip, bool linear = false) { width = w; height = h; format = f; pixels = new Color[w * h]; }
+        public Texture2D(int w, int h, TextureFormat f, int mipCount, bool linear) : this(w, h, f, mipCount > 1, linear) { mipmapCount = mipCount; }
+        /// <summary>A stand-in render texture holds no pixels, so what was read stays as it was.</summary>
+        public void ReadPixels(Rect r, int x, int y, bool recalculateMipMaps = true) { }
         public static Texture2D whiteTexture { get; } = new Texture2D(4, 4) { name = "UnityWhite" };
         public void SetPixels(Color[] c) => pixels = (Color[])c.Clone();
         public Color[] GetPixels() => (Color[])pixels.Clone();
@@ -335,6 +346,7 @@ namespace UnityEngine
     {
         public int FindKernel(string n) => 0;
         public bool HasKernel(string n) => true;
+        public bool IsSupported(int kernel) => true;
     }
 
     public sealed class ComputeBuffer : IDisposable
@@ -351,6 +363,8 @@ namespace UnityEngine
         public Vector3 size { get; set; } = new Vector3(1000, 600, 1000);
         public TerrainLayer[] terrainLayers { get; set; } = new TerrainLayer[0];
         public float detailObjectDensity { get; set; } = 1f;
+        public int heightmapResolution { get; set; } = 513;
+        public RenderTexture heightmapTexture { get; set; }
     }
     public class TerrainLayer : Object
     {
@@ -415,6 +429,8 @@ namespace UnityEngine
         public static void Blit(Texture src, RenderTexture dst) { }
         public static void Blit(Texture src, RenderTexture dst, Material m, int pass = -1) { }
         public static void CopyTexture(Texture src, Texture dst) { }
+        public static void CopyTexture(Texture src, int srcElement, Texture dst, int dstElement) { }
+        public static void CopyTexture(Texture src, int srcElement, int srcMip, Texture dst, int dstElement, int dstMip) { }
     }
 
     public static class ImageConversion
