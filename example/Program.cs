@@ -1,0 +1,40 @@
+// The example start: does the host's part (BepInEx's loader and Unity's player loop) and no more.
+// It makes a BepInEx folder, creates the Plugin component as the loader does, calls its Unity
+// messages for some frames, sends key events through OnGUI, and prints the plug-in's log.
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+
+string root = Path.Combine(Path.GetTempPath(), "sbgvisuals-example");
+if (Directory.Exists(root)) Directory.Delete(root, true);
+BepInEx.Paths.ConfigPath = Directory.CreateDirectory(Path.Combine(root, "BepInEx", "config")).FullName;
+BepInEx.Paths.PluginPath = Directory.CreateDirectory(Path.Combine(root, "BepInEx", "plugins")).FullName;
+
+var host = new GameObject("BepInEx_Manager");
+var plugin = host.AddComponent<SBGVisuals.Plugin>();
+plugin.Logger.LogEvent += (level, line) => Console.WriteLine($"[{level,-7}] {line}");
+void Call(string message) => typeof(SBGVisuals.Plugin).GetMethod(message, BindingFlags.Instance | BindingFlags.NonPublic)?.Invoke(plugin, null);
+
+GameManager.SetGameCamera(new GameObject("Main Camera").AddComponent<Camera>());
+Call("Awake");
+Call("Start");
+void Frames(int n) { for (int i = 0; i < n; i++) { Time.Step(1f / 60f); Call("Update"); Event.current = new Event { type = EventType.Repaint }; Call("OnGUI"); } }
+void Press(string what, KeyCode k, bool shift = false, bool control = false)
+{
+    Console.WriteLine($"-- key: {what}");
+    Event.current = Event.KeyboardEvent(k, shift, control);
+    Call("OnGUI");
+    Frames(2);
+}
+
+Frames(3);
+Press("F10, next time of day", KeyCode.F10);
+Press("Ctrl+F10, next filter", KeyCode.F10, control: true);
+Press("Shift+F10, next weather", KeyCode.F10, shift: true);
+Press("Shift+F6, screenshot", KeyCode.F6, shift: true);
+Press("F4, toggle off", KeyCode.F4);
+Press("F4, toggle on", KeyCode.F4);
+Frames(70);
+Call("OnDestroy");
+Console.WriteLine("-- done");
