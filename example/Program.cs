@@ -25,7 +25,9 @@ void Press(string what, KeyCode k, bool shift = false, bool control = false)
     Console.WriteLine($"-- key: {what}");
     Event.current = Event.KeyboardEvent(k, shift, control);
     Call("OnGUI");
+    lock (GUI.Drawn) GUI.Drawn.Clear();
     Frames(2);
+    lock (GUI.Drawn) foreach (var line in new System.Collections.Generic.HashSet<string>(GUI.Drawn)) Console.WriteLine("   panel: " + line);
 }
 
 Frames(3);
