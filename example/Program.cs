@@ -16,6 +16,7 @@ var plugin = host.AddComponent<SBGVisuals.Plugin>();
 plugin.Logger.LogEvent += (level, line) => Console.WriteLine($"[{level,-7}] {line}");
 void Call(string message) => typeof(SBGVisuals.Plugin).GetMethod(message, BindingFlags.Instance | BindingFlags.NonPublic)?.Invoke(plugin, null);
 
+UnityEngine.Rendering.GraphicsSettings.defaultRenderPipeline = new UnityEngine.Rendering.Universal.UniversalRenderPipelineAsset();
 GameManager.SetGameCamera(new GameObject("Main Camera").AddComponent<Camera>());
 Call("Awake");
 Call("Start");

@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using SBGVisuals;
+using UnityEngine;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Plays BepInEx and Unity's loop around one fresh Plugin, as the example start does.</summary>
+sealed class Host
+{
+    public readonly Plugin Plugin;
+    public readonly List<string> Log = new List<string>();
+    public readonly UniversalRenderPipelineAsset Asset = new UniversalRenderPipelineAsset();
+    public readonly string Root;
+
+    public Host()
+    {
+        Root = Path.Combine(Path.GetTempPath(), "sbg-test-" + Guid.NewGuid().ToString("N"));
+        BepInEx.Paths.ConfigPath = Directory.CreateDirectory(Path.Combine(Root, "config")).FullName;
+        BepInEx.Paths.PluginPath = Directory.CreateDirectory(Path.Combine(Root, "plugins")).FullName;
+        GraphicsSettings.defaultRenderPipeline = Asset;
+        Rt.Features.Clear();   // a fresh process holds no features from an earlier plug-in
+        Rt.On = true;
+        Plugin = new GameObject("BepInEx_Manager").AddComponent<Plugin>();
+        Plugin.Logger.LogEvent += (l, m) => { lock (Log) Log.Add(m); };
+        GameManager.SetGameCamera(new GameObject("Main Camera").AddComponent<Camera>());
+        Call("Awake");
+        Call("Start");
+    }
+
+    public void Call(string message) => typeof(Plugin).GetMethod(message, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Plugin, null);
+
+    public void Frames(int n)
+    {
+        for (int i = 0; i < n; i++) { Time.Step(1f / 60f); Call("Update"); Event.current = new Event { type = EventType.Repaint }; Call("OnGUI"); }
+    }
+
+    public void Press(KeyCode k, bool shift = false, bool control = false)
+    {
+        Event.current = Event.KeyboardEvent(k, shift, control);
+        Call("OnGUI");
+        Frames(2);
+    }
+}
