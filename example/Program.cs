@@ -34,7 +34,12 @@ void Press(string what, KeyCode k, bool shift = false, bool control = false)
 Frames(3);
 Press("F10, next time of day", KeyCode.F10);
 Press("Ctrl+F10, next filter", KeyCode.F10, control: true);
-Press("Shift+F10, next weather", KeyCode.F10, shift: true);
+for (int i = 0; i < 5; i++)
+{
+    Press("Shift+F10, next weather", KeyCode.F10, shift: true);
+    var rain = GameObject.Find("SBGVisuals weather");
+    Console.WriteLine("   weather particles: " + (rain != null ? rain.GetComponent<ParticleSystem>().main.maxParticles : 0));
+}
 Press("Shift+F6, screenshot", KeyCode.F6, shift: true);
 Press("F4, toggle off", KeyCode.F4);
 Press("F4, toggle on", KeyCode.F4);

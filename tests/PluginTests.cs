@@ -29,3 +29,35 @@ public class PluginTests
         Assert.Equal(1f, h.Asset.renderScale);
     }
 }
+
+public class WeatherTests
+{
+    [Fact]
+    public void ShiftCycleKeyStepsTheWeatherWithParticlesOvercastAndWind()
+    {
+        var h = new Host();
+        var wind = new GameObject("wind").AddComponent<WindManager>();
+        WindManager.Instance = wind;
+        wind.Wind = new Vector3(5f, 0f, 0f);
+        h.Frames(1);
+        Assert.Equal("Clear", WeatherFeature.Current);
+        Assert.Null(GameObject.Find("SBGVisuals weather"));
+
+        h.Press(KeyCode.F10, shift: true);
+        Assert.Equal("Rain", WeatherFeature.Current);
+        var ps = GameObject.Find("SBGVisuals weather").GetComponent<ParticleSystem>();
+        Assert.Equal(900, ps.main.maxParticles);            // 0.6 of 1500
+        Assert.Equal(1f, Tod.Overcast);
+        Assert.True(ps.velocityOverLifetime.x > 0f && ps.velocityOverLifetime.y < 0f);
+
+        h.Press(KeyCode.F10, shift: true);
+        h.Press(KeyCode.F10, shift: true);
+        Assert.Equal("Snow", WeatherFeature.Current);
+        Assert.Equal(600, GameObject.Find("SBGVisuals weather").GetComponent<ParticleSystem>().main.maxParticles);
+
+        h.Press(KeyCode.F4);
+        Assert.Null(GameObject.Find("SBGVisuals weather"));
+        Assert.Equal(0f, Tod.Overcast);
+        h.Call("OnDestroy");
+    }
+}
