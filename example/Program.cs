@@ -9,7 +9,12 @@ using UnityEngine;
 string root = Path.Combine(Path.GetTempPath(), "sbgvisuals-example");
 if (Directory.Exists(root)) Directory.Delete(root, true);
 BepInEx.Paths.ConfigPath = Directory.CreateDirectory(Path.Combine(root, "BepInEx", "config")).FullName;
-BepInEx.Paths.PluginPath = Directory.CreateDirectory(Path.Combine(root, "BepInEx", "plugins")).FullName;
+BepInEx.Paths.PluginPath = AppContext.BaseDirectory;   // the plug-in's DLL and its sbgvisuals.bundle
+// The art that the blank sbgvisuals.bundle placeholder stands for: the effect shaders, by name.
+AssetBundle.Placeholders["sbgvisuals.bundle"] = new UnityEngine.Object[] {
+    new Shader("Hidden/SBGVisuals/Outline"), new Shader("Hidden/SBGVisuals/GodRays"),
+    new Shader("Hidden/SBGVisuals/SSR") { passCount = 3 }, new Shader("Hidden/SBGVisuals/Water"),
+    new Shader("Hidden/SBGVisuals/Clouds") };
 
 var host = new GameObject("BepInEx_Manager");
 var plugin = host.AddComponent<SBGVisuals.Plugin>();

@@ -393,11 +393,14 @@ namespace UnityEngine
     {
         readonly List<Object> assets = new List<Object>();
         public AssetBundle(IEnumerable<Object> assets) { this.assets.AddRange(assets); }
-        /// <summary>Reads the file; a blank bundle holds no assets, an unreadable one gives null.</summary>
+        /// <summary>The game art a blank placeholder bundle stands for, by file name; the host fills it.</summary>
+        public static Dictionary<string, Object[]> Placeholders { get; } = new Dictionary<string, Object[]>();
+        /// <summary>Reads the file; a blank bundle holds what Placeholders gives for its name, an unreadable one gives null.</summary>
         public static AssetBundleCreateRequest LoadFromFileAsync(string path)
         {
             AssetBundle b = null;
-            try { if (System.IO.File.Exists(path)) { System.IO.File.ReadAllBytes(path); b = new AssetBundle(new Object[0]) { name = System.IO.Path.GetFileName(path) }; } }
+            string file = System.IO.Path.GetFileName(path);
+            try { if (System.IO.File.Exists(path)) { System.IO.File.ReadAllBytes(path); b = new AssetBundle(Placeholders.TryGetValue(file, out var a) ? a : new Object[0]) { name = file }; } }
             catch (System.IO.IOException) { }
             return new AssetBundleCreateRequest(b);
         }
