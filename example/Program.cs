@@ -16,6 +16,11 @@ AssetBundle.Placeholders["sbgvisuals.bundle"] = new UnityEngine.Object[] {
     new Shader("Hidden/SBGVisuals/SSR") { passCount = 3 }, new Shader("Hidden/SBGVisuals/Water"),
     new Shader("Hidden/SBGVisuals/Clouds") };
 
+// Two colour filters in the config folder: one good, one that does not parse.
+string luts = Directory.CreateDirectory(Path.Combine(BepInEx.Paths.ConfigPath, "SBGVisuals", "luts")).FullName;
+File.WriteAllText(Path.Combine(luts, "Teal.cube"), "LUT_3D_SIZE 2\n0 0.1 0.1\n1 0.1 0.1\n0 1 0.1\n1 1 0.1\n0 0.1 1\n1 0.1 1\n0 1 1\n1 1 1\n");
+File.WriteAllText(Path.Combine(luts, "Broken.cube"), "LUT_3D_SIZE 2\n0 0 zero\n");
+
 var host = new GameObject("BepInEx_Manager");
 var plugin = host.AddComponent<SBGVisuals.Plugin>();
 plugin.Logger.LogEvent += (level, line) => Console.WriteLine($"[{level,-7}] {line}");
@@ -33,12 +38,12 @@ void Press(string what, KeyCode k, bool shift = false, bool control = false)
     Call("OnGUI");
     lock (GUI.Drawn) GUI.Drawn.Clear();
     Frames(2);
-    lock (GUI.Drawn) foreach (var line in new System.Collections.Generic.HashSet<string>(GUI.Drawn)) Console.WriteLine("   panel: " + line);
+    lock (GUI.Drawn) Console.WriteLine("   panel: " + string.Join(" | ", new System.Collections.Generic.HashSet<string>(GUI.Drawn)));
 }
 
 Frames(3);
 Press("F10, next time of day", KeyCode.F10);
-Press("Ctrl+F10, next filter", KeyCode.F10, control: true);
+for (int i = 0; i < 10; i++) Press("Ctrl+F10, next filter", KeyCode.F10, control: true);
 for (int i = 0; i < 5; i++)
 {
     Press("Shift+F10, next weather", KeyCode.F10, shift: true);
