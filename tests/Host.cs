@@ -17,7 +17,7 @@ sealed class Host
     public readonly UniversalRenderPipelineAsset Asset = new UniversalRenderPipelineAsset();
     public readonly string Root;
 
-    public Host()
+    public Host(Action<string> beforeStart = null)
     {
         Root = Path.Combine(Path.GetTempPath(), "sbg-test-" + Guid.NewGuid().ToString("N"));
         BepInEx.Paths.ConfigPath = Directory.CreateDirectory(Path.Combine(Root, "config")).FullName;
@@ -28,6 +28,7 @@ sealed class Host
         Plugin = new GameObject("BepInEx_Manager").AddComponent<Plugin>();
         Plugin.Logger.LogEvent += (l, m) => { lock (Log) Log.Add(m); };
         GameManager.SetGameCamera(new GameObject("Main Camera").AddComponent<Camera>());
+        beforeStart?.Invoke(BepInEx.Paths.ConfigPath);
         Call("Awake");
         Call("Start");
     }
@@ -37,6 +38,13 @@ sealed class Host
     public void Frames(int n)
     {
         for (int i = 0; i < n; i++) { Time.Step(1f / 60f); Call("Update"); Event.current = new Event { type = EventType.Repaint }; Call("OnGUI"); }
+    }
+
+    /// <summary>Runs frames until the condition holds, at most ten seconds of frames.</summary>
+    public bool FramesUntil(Func<bool> done)
+    {
+        for (int i = 0; i < 600 && !done(); i++) { Frames(1); System.Threading.Thread.Sleep(1); }
+        return done();
     }
 
     public void Press(KeyCode k, bool shift = false, bool control = false)
