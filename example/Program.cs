@@ -30,14 +30,15 @@ UnityEngine.Rendering.GraphicsSettings.defaultRenderPipeline = new UnityEngine.R
 GameManager.SetGameCamera(new GameObject("Main Camera").AddComponent<Camera>());
 Call("Awake");
 Call("Start");
-void Frames(int n) { for (int i = 0; i < n; i++) { Time.Step(1f / 60f); Call("Update"); Event.current = new Event { type = EventType.Repaint }; Call("OnGUI"); } }
+void Frames(int n) { for (int i = 0; i < n; i++) { System.Threading.Thread.Sleep(16); Time.Step(1f / 60f); Call("Update"); Event.current = new Event { type = EventType.Repaint }; Call("OnGUI"); } }
 void Press(string what, KeyCode k, bool shift = false, bool control = false)
 {
     Console.WriteLine($"-- key: {what}");
     Event.current = Event.KeyboardEvent(k, shift, control);
     Call("OnGUI");
+    Frames(10);
     lock (GUI.Drawn) GUI.Drawn.Clear();
-    Frames(2);
+    Frames(1);
     lock (GUI.Drawn) Console.WriteLine("   panel: " + string.Join(" | ", new System.Collections.Generic.HashSet<string>(GUI.Drawn)));
 }
 
