@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading;
 using System.Linq;
 using SBGVisuals;
 using UnityEngine;
@@ -49,5 +50,41 @@ public class KeysTests
         h.Press(KeyCode.F6, shift: true);
         Assert.Contains("Screenshot: off", Panel(h));
         h.Call("OnDestroy");
+    }
+}
+
+public class CourseLooksTests
+{
+    [Fact]
+    public void EachCourseGetsBackTheTimeWeatherAndFilterChosenOnIt()
+    {
+        var h = new Host();
+        var a = ScriptableObject.CreateInstance<CourseData>(); a.name = "A" + System.Guid.NewGuid().ToString("N");
+        var b = ScriptableObject.CreateInstance<CourseData>(); b.name = "B" + System.Guid.NewGuid().ToString("N");
+        GameManager.AllCourses = new CourseCollection();
+        foreach (var c in new[] { a, b, a }) GameManager.AllCourses.allHoles.Add(new HoleData { ParentCourse = c });
+        h.Frames(1);
+
+        CourseManager.SetHole(0);
+        h.Frames(2);
+        h.Press(KeyCode.F10);
+        h.Press(KeyCode.F10, shift: true);
+        string timeA = Tod.Choice, weatherA = WeatherFeature.Current;
+
+        CourseManager.SetHole(1);
+        h.Frames(2);
+        h.Press(KeyCode.F10);
+        h.Press(KeyCode.F10, shift: true);
+        Assert.NotEqual(weatherA, WeatherFeature.Current);
+
+        CourseManager.SetHole(2);
+        h.Frames(2);
+        Assert.Equal(timeA, Tod.Choice);
+        Assert.Equal(weatherA, WeatherFeature.Current);
+
+        h.Call("OnDestroy");
+        string file = Path.Combine(BepInEx.Paths.ConfigPath, "SBGVisuals", "course-looks.txt");
+        Assert.True(SpinWait.SpinUntil(() => File.Exists(file) && File.ReadAllText(file).Contains(b.name), 5000));
+        Assert.Contains(a.name, File.ReadAllText(file));
     }
 }

@@ -39,6 +39,7 @@ public class WeatherTests
         var wind = new GameObject("wind").AddComponent<WindManager>();
         WindManager.Instance = wind;
         wind.Wind = new Vector3(5f, 0f, 0f);
+        WeatherFeature.Set("Clear");   // the choice is static and outlives an earlier test's plug-in
         h.Frames(1);
         Assert.Equal("Clear", WeatherFeature.Current);
         Assert.Null(GameObject.Find("SBGVisuals weather"));
