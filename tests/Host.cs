@@ -40,10 +40,11 @@ sealed class Host
         for (int i = 0; i < n; i++) { Time.Step(1f / 60f); Call("Update"); Event.current = new Event { type = EventType.Repaint }; Call("OnGUI"); }
     }
 
-    /// <summary>Runs frames until the condition holds, at most ten seconds of frames.</summary>
+    /// <summary>Runs frames until the condition holds, for at most ten seconds.</summary>
     public bool FramesUntil(Func<bool> done)
     {
-        for (int i = 0; i < 600 && !done(); i++) { Frames(1); System.Threading.Thread.Sleep(1); }
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!done() && clock.ElapsedMilliseconds < 10000) { Frames(1); System.Threading.Thread.Sleep(2); }
         return done();
     }
 

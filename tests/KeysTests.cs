@@ -42,8 +42,10 @@ public class KeysTests
         Cfg.ScreenshotFolder.Value = Path.Combine(h.Root, "shots");
         h.Frames(1);
         h.Press(KeyCode.F6, shift: true);
+        string shots = Path.Combine(h.Root, "shots");
+        Assert.True(SpinWait.SpinUntil(() => Directory.Exists(shots) && Directory.GetFiles(shots, "*.png").Length == 1, 10000));
         Assert.True(h.FramesUntil(() => Panel(h).Any(l => l.StartsWith("Screenshot saved: "))));
-        var png = Directory.GetFiles(Path.Combine(h.Root, "shots"), "*.png").Single();
+        var png = Directory.GetFiles(shots, "*.png").Single();
         Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(png).Take(4).ToArray());
 
         Cfg.ScreenshotOn.Value = false;
