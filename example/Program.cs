@@ -43,6 +43,14 @@ void Press(string what, KeyCode k, bool shift = false, bool control = false)
 }
 
 Frames(3);
+// The player opens the game's settings menu; the plug-in adds its section to the Graphics tab.
+SettingsMenu.Make();
+Frames(70);
+Console.WriteLine("-- settings menu: pick Weather = Snow");
+GameObject.Find("SBGVisuals Weather").GetComponent<DropdownOption>().value = 3;
+Frames(10);
+foreach (var line in File.ReadAllLines(Path.Combine(BepInEx.Paths.ConfigPath, "com.galverel.sbgvisuals.cfg")))
+    if (line.StartsWith("WeatherStartKind")) Console.WriteLine("   config: " + line);
 Press("F10, next time of day", KeyCode.F10);
 for (int i = 0; i < 10; i++) Press("Ctrl+F10, next filter", KeyCode.F10, control: true);
 for (int i = 0; i < 5; i++)

@@ -104,7 +104,7 @@ namespace SBGVisuals
         /// Off sets all false.
         /// </summary>
         static ChoiceRow Toggle(string label, params ConfigEntry<bool>[] e) => new ChoiceRow(label, OnOff,
-            () => e.All(x => x.Value) ? 1 : 0,
+            () => e.All(x => x.Value) ? 0 : 1,
             i => Write(() => { foreach (ConfigEntry<bool> x in e) x.Value = i == 0; }));
 
         static ChoiceRow Pick<T>(string label, ConfigEntry<T> e) where T : struct, Enum

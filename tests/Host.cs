@@ -23,7 +23,8 @@ sealed class Host
         BepInEx.Paths.ConfigPath = Directory.CreateDirectory(Path.Combine(Root, "config")).FullName;
         BepInEx.Paths.PluginPath = Directory.CreateDirectory(Path.Combine(Root, "plugins")).FullName;
         GraphicsSettings.defaultRenderPipeline = Asset;
-        Rt.Features.Clear();   // a fresh process holds no features from an earlier plug-in
+        foreach (var f in Rt.Features) f.ForceRestore();   // a fresh process holds nothing of an earlier test's plug-in
+        Rt.Features.Clear();
         Rt.On = true;
         Plugin = new GameObject("BepInEx_Manager").AddComponent<Plugin>();
         Plugin.Logger.LogEvent += (l, m) => { lock (Log) Log.Add(m); };

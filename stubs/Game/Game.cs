@@ -220,6 +220,26 @@ public class SettingsMenu : MonoBehaviour
     public DropdownOption vsync;
     public SliderOption fpsLimit;
     public SingleAxisNavigationGroup graphicsNavigationGroup;
+
+    /// <summary>Builds the menu as the game's prefab holds it: the Graphics page with its navigation
+    /// group and scroll view, and a Display section with the resolution, vsync and fps rows.</summary>
+    public static SettingsMenu Make()
+    {
+        var root = new GameObject("Settings Menu", typeof(RectTransform));
+        var m = root.AddComponent<SettingsMenu>();
+        var page = new GameObject("Graphics", typeof(RectTransform)); page.transform.SetParent(root.transform);
+        m.graphicsNavigationGroup = page.AddComponent<SingleAxisNavigationGroup>();
+        var view = new GameObject("Scroll View", typeof(RectTransform)); view.transform.SetParent(page.transform);
+        var content = new GameObject("Content", typeof(RectTransform)); content.transform.SetParent(view.transform);
+        view.AddComponent<UnityEngine.UI.ScrollRect>().content = (RectTransform)content.transform;
+        var section = new GameObject("Display", typeof(RectTransform)); section.transform.SetParent(content.transform);
+        var title = new GameObject("Title", typeof(RectTransform)); title.transform.SetParent(section.transform);
+        title.AddComponent<TextMeshProUGUI>().text = "Display";
+        m.resolutions = DropdownOption.Make("Resolution", section.transform, "1920x1080", "2560x1440");
+        m.vsync = DropdownOption.Make("VSync", section.transform, "Off", "On");
+        m.fpsLimit = SliderOption.Make("FPS limit", section.transform);
+        return m;
+    }
 }
 
 // Players ------------------------------------------------------------------------------------

@@ -18,7 +18,9 @@ namespace UnityEngine
         static int nextId;
         int id = ++nextId;
         internal bool destroyed;
-        public string name { get; set; } = "";
+        string name0 = "";
+        /// <summary>A component's name is its GameObject's, as in Unity.</summary>
+        public string name { get => this is Component c && c.gameObject != null ? c.gameObject.name : name0; set { if (this is Component c && c.gameObject != null) c.gameObject.name = value; else name0 = value; } }
         public HideFlags hideFlags { get; set; }
 
         public Object() { lock (Live) Live.Add(this); }
