@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using SBGVisuals;
 using UnityEngine;
@@ -45,9 +46,13 @@ sealed class Host
     public bool FramesUntil(Func<bool> done)
     {
         var clock = System.Diagnostics.Stopwatch.StartNew();
-        while (!done() && clock.ElapsedMilliseconds < 10000) { Frames(1); System.Threading.Thread.Sleep(2); }
+        for (int i = 0; !done() && clock.ElapsedMilliseconds < 10000; i++) { Frames(1); if (i % 8 == 0) System.Threading.Thread.Sleep(1); }
         return done();
     }
+
+    /// <summary>A row of the plug-in's section in this settings menu.</summary>
+    public static DropdownOption Row(SettingsMenu menu, string label) =>
+        menu.GetComponentsInChildren<DropdownOption>(true).FirstOrDefault(d => d.name == "SBGVisuals " + label);
 
     public void Press(KeyCode k, bool shift = false, bool control = false)
     {
