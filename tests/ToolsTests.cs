@@ -52,3 +52,23 @@ public class ToolsTests
         h.Call("OnDestroy");
     }
 }
+
+public class ProbeTests
+{
+    [Fact]
+    public void EachNewCourseGetsOneProbeReportFile()
+    {
+        var h = new Host();
+        var course = ScriptableObject.CreateInstance<CourseData>(); course.name = "Probe" + System.Guid.NewGuid().ToString("N");
+        GameManager.AllCourses = new CourseCollection();
+        GameManager.AllCourses.allHoles.Add(new HoleData { ParentCourse = course });
+        h.Frames(240);   // lets a report still pending from an earlier test's hole go out first
+        CourseManager.SetHole(0);
+        string file = Path.Combine(BepInEx.Paths.ConfigPath, "SBGVisuals", "probe", PureTools.SafeName(course.name) + ".txt");
+        Assert.True(h.FramesUntil(() => File.Exists(file) && File.ReadAllText(file).Contains("--- local player renderers")));
+        string report = File.ReadAllText(file);
+        Assert.StartsWith($"PROBE report (SBGVisuals 0.9.1) course '{course.name}'", report);
+        Assert.Contains("--- course fog stock values", report);
+        h.Call("OnDestroy");
+    }
+}
