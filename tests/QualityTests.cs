@@ -1,0 +1,50 @@
+using SBGVisuals;
+using UnityEngine;
+using UnityEngine.Rendering.Universal;
+using Xunit;
+
+public class QualityTests
+{
+    [Fact]
+    public void QualityFeaturesWriteTheirSettingsAndPutTheGamesBackOnToggle()
+    {
+        QualitySettings.lodBias = 1.5f;
+        QualitySettings.anisotropicFiltering = AnisotropicFiltering.Disable;
+        QualitySettings.maxQueuedFrames = 3;
+        var h = new Host();
+        Cfg.QueuedFrames.Value = QueuedFramesMode.One;
+        h.Asset.shadowDistance = 80f;
+        h.Asset.mainLightShadowmapResolution = 2048;
+        var camData = GameManager.Camera.GetUniversalAdditionalCameraData();
+        h.Frames(2);
+        Assert.Equal(3f, QualitySettings.lodBias);
+        Assert.Equal(AnisotropicFiltering.ForceEnable, QualitySettings.anisotropicFiltering);
+        Assert.Equal(1, QualitySettings.maxQueuedFrames);
+        Assert.Equal(200f, h.Asset.shadowDistance);
+        Assert.Equal(8192, h.Asset.mainLightShadowmapResolution);
+        Assert.Equal(AntialiasingMode.SubpixelMorphologicalAntiAliasing, camData.antialiasing);
+
+        h.Press(KeyCode.F4);
+        Assert.Equal(1.5f, QualitySettings.lodBias);
+        Assert.Equal(AnisotropicFiltering.Disable, QualitySettings.anisotropicFiltering);
+        Assert.Equal(3, QualitySettings.maxQueuedFrames);
+        Assert.Equal(80f, h.Asset.shadowDistance);
+        Assert.Equal(2048, h.Asset.mainLightShadowmapResolution);
+        Assert.Equal(AntialiasingMode.None, camData.antialiasing);
+        h.Call("OnDestroy");
+    }
+
+    [Fact]
+    public void UpscalerChoiceSetsTheUrpFilterBelowNativeScale()
+    {
+        var h = new Host();
+        Cfg.RenderScale.Value = 0.75f;
+        Cfg.Upscaler.Value = UpscalerChoice.FSR1;
+        h.Frames(2);
+        Assert.Equal(0.75f, h.Asset.renderScale);
+        Assert.Equal(UpscalingFilterSelection.FSR, h.Asset.upscalingFilter);
+        h.Press(KeyCode.F4);
+        Assert.Equal(UpscalingFilterSelection.Auto, h.Asset.upscalingFilter);
+        h.Call("OnDestroy");
+    }
+}
