@@ -3,6 +3,7 @@
 // messages for some frames, sends key events through OnGUI, and prints the plug-in's log.
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -30,7 +31,7 @@ UnityEngine.Rendering.GraphicsSettings.defaultRenderPipeline = new UnityEngine.R
 GameManager.SetGameCamera(new GameObject("Main Camera").AddComponent<Camera>());
 Call("Awake");
 Call("Start");
-void Frames(int n) { for (int i = 0; i < n; i++) { System.Threading.Thread.Sleep(16); Time.Step(1f / 60f); Call("Update"); Event.current = new Event { type = EventType.Repaint }; Call("OnGUI"); } }
+void Frames(int n) { for (int i = 0; i < n; i++) { System.Threading.Thread.Sleep(16); Time.Step(1f / 60f); Call("Update"); UnityEngine.Rendering.RenderPipelineManager.RenderCamera(GameManager.Camera); Event.current = new Event { type = EventType.Repaint }; Call("OnGUI"); } }
 void Press(string what, KeyCode k, bool shift = false, bool control = false)
 {
     Console.WriteLine($"-- key: {what}");
@@ -59,6 +60,9 @@ for (int i = 0; i < 5; i++)
     var rain = GameObject.Find("SBGVisuals weather");
     Console.WriteLine("   weather particles: " + (rain != null ? rain.GetComponent<ParticleSystem>().main.maxParticles : 0));
 }
+Press("F6, first person", KeyCode.F6);
+var camera = GameManager.Camera;
+Console.WriteLine($"   camera: fov {camera.fieldOfView}, passes: " + string.Join(", ", UnityEngine.Rendering.Universal.CameraExtensions.GetUniversalAdditionalCameraData(camera).scriptableRenderer.Queued.Select(p => p.GetType().Name)));
 Press("Shift+F6, screenshot", KeyCode.F6, shift: true);
 Press("F4, toggle off", KeyCode.F4);
 Press("F4, toggle on", KeyCode.F4);

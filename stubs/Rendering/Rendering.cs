@@ -115,6 +115,8 @@ namespace UnityEngine.Rendering
         /// <summary>Host side: the pipeline starts and ends one camera's frame.</summary>
         public static void RenderCamera(Camera cam)
         {
+            // Passes are enqueued anew for each frame of a camera.
+            cam.GetComponent<Universal.UniversalAdditionalCameraData>()?.scriptableRenderer?.Queued.Clear();
             beginCameraRendering?.Invoke(default, cam);
             endCameraRendering?.Invoke(default, cam);
         }
