@@ -1,0 +1,39 @@
+using System.IO;
+using System.Linq;
+using SBGVisuals;
+using UnityEngine;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
+using Xunit;
+
+public class FxTests
+{
+    [Fact]
+    public void BundleShadersBecomePassesOnTheGameCameraAndGoAwayOnToggle()
+    {
+        AssetBundle.Placeholders["sbgvisuals.bundle"] = new Object[] {
+            new Shader("Hidden/SBGVisuals/Outline"), new Shader("Hidden/SBGVisuals/GodRays"), new Shader("Hidden/SBGVisuals/SSR") { passCount = 3 } };
+        var h = new Host(config => File.WriteAllBytes(Path.Combine(config, "..", "plugins", "sbgvisuals.bundle"), new byte[0]));
+        var queued = GameManager.Camera.GetUniversalAdditionalCameraData().scriptableRenderer.Queued;
+        Assert.True(h.FramesUntil(() => h.Log.Contains("shader bundle loaded: 3 shader(s)")));
+        h.Frames(2);
+        RenderPipelineManager.RenderCamera(GameManager.Camera);
+        Assert.Equal(3, queued.OfType<FxPass>().Count());
+
+        h.Press(KeyCode.F4);
+        RenderPipelineManager.RenderCamera(GameManager.Camera);
+        Assert.Empty(queued);
+        h.Call("OnDestroy");
+    }
+
+    [Fact]
+    public void AMissingBundleIsReportedAndTheFxFeaturesStayOff()
+    {
+        var h = new Host();
+        h.Frames(2);
+        Assert.Contains(h.Log, l => l.StartsWith("shader bundle unavailable, outlines/god rays/SSR stay off"));
+        RenderPipelineManager.RenderCamera(GameManager.Camera);
+        Assert.Empty(GameManager.Camera.GetUniversalAdditionalCameraData().scriptableRenderer.Queued);
+        h.Call("OnDestroy");
+    }
+}
