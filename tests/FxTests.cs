@@ -37,3 +37,33 @@ public class FxTests
         h.Call("OnDestroy");
     }
 }
+
+public class FirstPersonTests
+{
+    [Fact]
+    public void FirstPersonKeyEntersTheFirstPersonModuleWithTheConfiguredViewAngleAndLeaves()
+    {
+        var h = new Host();
+        h.Frames(1);
+        if (FirstPersonFeature.Wanted) h.Press(KeyCode.F6);   // the wish is static and outlives an earlier test's plug-in
+        var player = new GameObject("Player");
+        GameManager.LocalPlayerInfo = player.AddComponent<PlayerInfo>();
+        GameManager.LocalPlayerAsGolfer = player.AddComponent<PlayerGolfer>();
+        CameraModuleController.FirstPerson = new GameObject("First person").AddComponent<FirstPersonCameraModule>();
+        CameraModuleController.Orbit = new GameObject("Orbit").AddComponent<OrbitCameraModule>();
+        CameraModuleController.Orbit.SetYaw(40f);
+        CameraModuleController.TransitionTo(CameraModuleType.ThirdPerson);
+        Cfg.FpFovOn.Value = true;
+        h.Frames(1);
+
+        h.Press(KeyCode.F6);
+        Assert.Equal(CameraModuleType.FirstPerson, CameraModuleController.CurrentModuleType);
+        Assert.Equal(40f, CameraModuleController.FirstPerson.Yaw);
+        Assert.Equal(PureCam.FirstPersonFov(Cfg.FpFov.Value), CameraModuleController.FirstPerson.FovOverride);
+
+        h.Press(KeyCode.F6);
+        Assert.Equal(CameraModuleType.ThirdPerson, CameraModuleController.CurrentModuleType);
+        Assert.Null(CameraModuleController.FirstPerson.FovOverride);
+        h.Call("OnDestroy");
+    }
+}
