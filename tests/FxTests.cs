@@ -45,7 +45,8 @@ public class FirstPersonTests
     {
         var h = new Host();
         h.Frames(1);
-        if (FirstPersonFeature.Wanted) h.Press(KeyCode.F6);   // the wish is static and outlives an earlier test's plug-in
+        // The wish is static and outlives an earlier test's plug-in: switch it off and let its 2 s hold run out.
+        if (FirstPersonFeature.Wanted) { h.Press(KeyCode.F6); h.Frames(130); }
         var player = new GameObject("Player");
         GameManager.LocalPlayerInfo = player.AddComponent<PlayerInfo>();
         GameManager.LocalPlayerAsGolfer = player.AddComponent<PlayerGolfer>();
