@@ -68,3 +68,30 @@ public class FirstPersonTests
         h.Call("OnDestroy");
     }
 }
+
+public class PhotoTests
+{
+    [Fact]
+    public void PhotoKeyEntersPhotoModeOnlyOnTheDrivingRange()
+    {
+        var h = new Host();
+        var player = new GameObject("Player");
+        GameManager.LocalPlayerInfo = player.AddComponent<PlayerInfo>();
+        GameManager.LocalPlayerAsGolfer = player.AddComponent<PlayerGolfer>();
+        CameraModuleController.TransitionTo(CameraModuleType.Pure);
+        Cfg.PhotoModeOn.Value = true;
+        Cfg.PhotoKey.Value = KeyCode.P;
+        h.Frames(1);
+
+        h.Press(KeyCode.P);
+        Assert.Equal(CameraModuleType.Pure, CameraModuleController.CurrentModuleType);   // not on a course
+
+        var range = new GameObject("Driving range").AddComponent<DrivingRangeManager>();
+        h.Press(KeyCode.P);
+        Assert.Equal(CameraModuleType.Photo, CameraModuleController.CurrentModuleType);
+        h.Press(KeyCode.P);
+        Assert.Equal(CameraModuleType.Pure, CameraModuleController.CurrentModuleType);
+        Object.Destroy(range);
+        h.Call("OnDestroy");
+    }
+}
