@@ -1,0 +1,72 @@
+using SBGVisuals;
+using UnityEngine;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
+using Game.Rendering.Fog;
+using Xunit;
+
+public class LightingTests
+{
+    static void Course(VolumeProfile profile)
+    {
+        var course = ScriptableObject.CreateInstance<CourseData>(); course.name = "Lit" + System.Guid.NewGuid().ToString("N");
+        course.VolumeProfile = profile;
+        GameManager.AllCourses = new CourseCollection();
+        GameManager.AllCourses.allHoles.Add(new HoleData { ParentCourse = course });
+        CourseManager.SetHole(0);
+    }
+
+    [Fact]
+    public void GradingAddsTheConfigOffsetToTheCoursesOwnValueWithinItsRange()
+    {
+        var profile = ScriptableObject.CreateInstance<VolumeProfile>();
+        profile.Add<ColorAdjustments>().contrast.Override(10f);
+        var h = new Host();
+        Course(profile);
+        Cfg.Contrast.Value = 15f;
+        h.Frames(2);
+        var ca = OwnVolume.Comp<ColorAdjustments>();
+        Assert.True(ca.active);
+        Assert.Equal(25f, ca.contrast.value);
+
+        Cfg.Contrast.Value = 95f;
+        h.Frames(2);
+        Assert.Equal(100f, ca.contrast.value);
+
+        h.Press(KeyCode.F4);
+        Assert.False(OwnVolume.Comp<ColorAdjustments>().active);
+        h.Call("OnDestroy");
+    }
+
+    [Fact]
+    public void HazeOnlyComesNearerThanTheScenesFog()
+    {
+        RenderSettings.fog = true;
+        RenderSettings.fogMode = FogMode.Linear;
+        RenderSettings.fogStartDistance = 50f;
+        RenderSettings.fogEndDistance = 300f;
+        var h = new Host();
+        Course(ScriptableObject.CreateInstance<VolumeProfile>());
+        Cfg.HazeEnd.Value = 0.5f;
+        h.Frames(2);
+        var fog = OwnVolume.Comp<EnvironmentFogOverride>();
+        Assert.True(fog.active);
+        Assert.Equal(System.Math.Min(300f, 300f * 0.5f * Tod.State.HazeScale), fog.fogEnd.value, 3);
+        Assert.True(fog.fogStart.value <= fog.fogEnd.value && fog.fogStart.value <= 50f);
+
+        h.Press(KeyCode.F4);
+        Assert.False(OwnVolume.Comp<EnvironmentFogOverride>().active);
+        h.Call("OnDestroy");
+    }
+
+    [Fact]
+    public void ClampHazeKeepsTheFarEndAndAlphaFromGoingBackAndFallsBackOnNaN()
+    {
+        var stock = new HazeValues(50f, 300f, 0.5f, 0.5f, 0.5f, 0.2f);
+        var c = Pure.ClampHaze(stock, new HazeValues(400f, 500f, 2f, float.NaN, 0.3f, 0.1f));
+        Assert.Equal((50f, 300f, 1f, 0.5f, 0.3f, 0.2f), (c.Start, c.End, c.R, c.G, c.B, c.A));
+        c = Pure.ClampHaze(stock, new HazeValues(120f, 100f, 0.5f, 0.5f, 0.5f, 0.6f));
+        Assert.Equal((50f, 100f, 0.6f), (c.Start, c.End, c.A));
+        Assert.Equal(stock.End, Pure.ClampHaze(stock, new HazeValues(1f, float.NaN, 0f, 0f, 0f, 1f)).End);
+    }
+}
