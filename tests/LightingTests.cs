@@ -70,3 +70,25 @@ public class LightingTests
         Assert.Equal(stock.End, Pure.ClampHaze(stock, new HazeValues(1f, float.NaN, 0f, 0f, 0f, 1f)).End);
     }
 }
+
+public class AoTests
+{
+    [Fact]
+    public void AoQualityPicksTheHTraceGtaoSettingsAndToggleTurnsItOff()
+    {
+        var h = new Host();
+        Cfg.AoQ.Value = AoQuality.High;
+        h.Frames(2);
+        var ao = OwnVolume.Comp<HTraceAO.Rendering.URP.Infrastructure.HTraceAOVolume>();
+        Assert.True(ao.active && ao.Enable.value);
+        Assert.Equal(HTraceAO.Rendering.Shared.Globals.GTAOResolutionMode.Full, ao.GTAOResolution.value);
+        Assert.Equal(20, ao.GTAOStepCount.value);
+        Cfg.AoQ.Value = AoQuality.Low;
+        h.Frames(2);
+        Assert.Equal(12, ao.GTAOStepCount.value);
+
+        h.Press(KeyCode.F4);
+        Assert.False(OwnVolume.Comp<HTraceAO.Rendering.URP.Infrastructure.HTraceAOVolume>().active);
+        h.Call("OnDestroy");
+    }
+}
