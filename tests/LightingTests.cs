@@ -92,3 +92,25 @@ public class AoTests
         h.Call("OnDestroy");
     }
 }
+
+public class SunTests
+{
+    [Fact]
+    public void NightDimsTheSunAndToggleGivesTheGamesSunBack()
+    {
+        var sun = new GameObject("Sun").AddComponent<Light>();
+        sun.type = LightType.Directional;
+        sun.intensity = 2f;
+        RenderSettings.sun = sun;
+        var h = new Host();
+        Cfg.TodSeconds.Value = 0.5f;
+        Assert.True(Tod.Set("Night"));
+        h.Frames(120);
+        Assert.True(sun.intensity < 1f);
+
+        h.Press(KeyCode.F4);
+        Assert.Equal(2f, sun.intensity);
+        h.Call("OnDestroy");
+        Object.Destroy(sun.gameObject);
+    }
+}
