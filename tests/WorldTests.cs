@@ -1,0 +1,38 @@
+using SBGVisuals;
+using UnityEngine;
+using Xunit;
+
+public class WorldTests
+{
+    [Fact]
+    public void AMovingBallDrawsATrailThatFollowsItAndGoesOnToggle()
+    {
+        var h = new Host();
+        var player = new GameObject("Player");
+        var golfer = player.AddComponent<PlayerGolfer>();
+        GameManager.LocalPlayerAsGolfer = golfer;
+        golfer.OwnBall = new GameObject("Ball").AddComponent<GolfBall>();
+        h.Frames(1);
+        for (int i = 0; i < 40; i++) { golfer.OwnBall.transform.position = new Vector3(i * 0.5f, 1f, 0f); h.Frames(1); }
+        var trail = GameObject.Find("SBGVisuals ball trail");
+        Assert.NotNull(trail);
+        Assert.True(trail.GetComponent<TrailRenderer>().emitting);
+        Assert.Equal(golfer.OwnBall.transform.position, trail.transform.position);
+
+        h.Press(KeyCode.F4);
+        Assert.Null(GameObject.Find("SBGVisuals ball trail"));
+        h.Call("OnDestroy");
+        GameManager.LocalPlayerAsGolfer = null;
+    }
+
+    [Fact]
+    public void CloudDriftFollowsTheWindOnlyWhenAskedAndWithAWind()
+    {
+        Pure.CloudDrift(5f, -5f, 10f, 4f, false, out float vx, out float vz);
+        Assert.Equal((1f, 0.32f), (vx, vz));
+        Pure.CloudDrift(5f, -5f, 10f, 4f, true, out vx, out vz);
+        Assert.Equal(3f, vx, 4); Assert.Equal(-1.68f, vz, 4);
+        Pure.CloudDrift(5f, -5f, 0f, 4f, true, out vx, out vz);    // no top speed known: base drift
+        Assert.Equal((1f, 0.32f), (vx, vz));
+    }
+}
