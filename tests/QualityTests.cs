@@ -48,3 +48,21 @@ public class QualityTests
         h.Call("OnDestroy");
     }
 }
+
+public class Fsr3Tests
+{
+    [Fact]
+    public void Fsr3IsRefusedWithTheNamesOfTheComputeShadersTheBundleLacks()
+    {
+        AssetBundle.Placeholders["sbgvisuals.bundle"] = new Object[0];
+        var h = new Host(config => System.IO.File.WriteAllBytes(System.IO.Path.Combine(config, "..", "plugins", "sbgvisuals.bundle"), new byte[0]));
+        Cfg.Upscaler.Value = UpscalerChoice.FSR3;
+        Assert.True(h.FramesUntil(() => h.Log.Contains("shader bundle loaded: 0 shader(s)")));
+        h.Frames(3);
+        UnityEngine.Rendering.RenderPipelineManager.RenderCamera(GameManager.Camera);
+        h.Frames(3);
+        Assert.Contains(h.Log, l => l.StartsWith("SBGVisuals fsr3: not started, the game's filter stays: compute shaders missing from the bundle: ffx_fsr3upscaler_accumulate_pass,"));
+        Assert.Equal(UpscalingFilterSelection.Auto, h.Asset.upscalingFilter);
+        h.Call("OnDestroy");
+    }
+}
