@@ -26,6 +26,7 @@ sealed class Host
         GraphicsSettings.defaultRenderPipeline = Asset;
         foreach (var f in Rt.Features) f.ForceRestore();   // a fresh process holds nothing of an earlier test's plug-in
         Rt.Features.Clear();
+        typeof(GrassRings).GetField("down", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         ((System.Collections.IList)typeof(FxHost).GetField("fx", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         Rt.On = true;
         Plugin = new GameObject("BepInEx_Manager").AddComponent<Plugin>();

@@ -35,4 +35,25 @@ public class WorldTests
         Pure.CloudDrift(5f, -5f, 0f, 4f, true, out vx, out vz);    // no top speed known: base drift
         Assert.Equal((1f, 0.32f), (vx, vz));
     }
+
+    [Fact]
+    public void GrassRingsReachFurtherAndTheGamesRingsComeBackOnToggle()
+    {
+        var grass = ScriptableObject.CreateInstance<TerrainGrassRendererSharedSettings>();
+        var stock = new[] {
+            new TerrainGrassRendererSharedSettings.LodData { bladeSegments = 3, bladeDensity = 8, thicknessScale = 1f, nearDist = 0f, farDist = 20f },
+            new TerrainGrassRendererSharedSettings.LodData { bladeSegments = 1, bladeDensity = 4, thicknessScale = 1f, nearDist = 20f, farDist = 60f } };
+        grass.lodData = stock;
+        GameManager.SharedGrassSettings = grass;
+        new GameObject("Terrain grass").AddComponent<TerrainGrassRenderer>();
+        var h = new Host();
+        Cfg.GrassDist.Value = 2f;
+        Assert.True(h.FramesUntil(() => grass.lodData != stock));
+        Assert.True(grass.lodData[grass.lodData.Length - 1].farDist > 60f);
+
+        h.Press(KeyCode.F4);
+        Assert.True(h.FramesUntil(() => grass.lodData == stock));
+        h.Call("OnDestroy");
+        GameManager.SharedGrassSettings = null;
+    }
 }
