@@ -22,6 +22,18 @@ string luts = Directory.CreateDirectory(Path.Combine(BepInEx.Paths.ConfigPath, "
 File.WriteAllText(Path.Combine(luts, "Teal.cube"), "LUT_3D_SIZE 2\n0 0.1 0.1\n1 0.1 0.1\n0 1 0.1\n1 1 0.1\n0 0.1 1\n1 0.1 1\n0 1 1\n1 1 1\n");
 File.WriteAllText(Path.Combine(luts, "Broken.cube"), "LUT_3D_SIZE 2\n0 0 zero\n");
 
+// A little of the game's world for the features to act on: grass rings, a terrain grass renderer, the sun.
+var grass = ScriptableObject.CreateInstance<TerrainGrassRendererSharedSettings>();
+grass.lodData = new[] {
+    new TerrainGrassRendererSharedSettings.LodData { bladeSegments = 3, bladeDensity = 8, thicknessScale = 1f, nearDist = 0f, farDist = 20f },
+    new TerrainGrassRendererSharedSettings.LodData { bladeSegments = 1, bladeDensity = 4, thicknessScale = 1f, nearDist = 20f, farDist = 60f } };
+GameManager.SharedGrassSettings = grass;
+new GameObject("Terrain grass").AddComponent<TerrainGrassRenderer>();
+var sun = new GameObject("Sun").AddComponent<Light>();
+sun.type = LightType.Directional; sun.intensity = 2f;
+RenderSettings.sun = sun;
+void World(string when) => Console.WriteLine($"   world {when}: grass reaches {grass.lodData[^1].farDist} m (game's 60), sun intensity {sun.intensity} (game's 2)");
+
 var host = new GameObject("BepInEx_Manager");
 var plugin = host.AddComponent<SBGVisuals.Plugin>();
 plugin.Logger.LogEvent += (level, line) => Console.WriteLine($"[{level,-7}] {line}");
@@ -44,6 +56,7 @@ void Press(string what, KeyCode k, bool shift = false, bool control = false)
 }
 
 Frames(3);
+World("after start-up");
 // The player opens the game's settings menu; the plug-in adds its section to the Graphics tab.
 SettingsMenu.Make();
 Frames(70);
@@ -65,6 +78,7 @@ var camera = GameManager.Camera;
 Console.WriteLine($"   camera: fov {camera.fieldOfView}, passes: " + string.Join(", ", UnityEngine.Rendering.Universal.CameraExtensions.GetUniversalAdditionalCameraData(camera).scriptableRenderer.Queued.Select(p => p.GetType().Name)));
 Press("Shift+F6, screenshot", KeyCode.F6, shift: true);
 Press("F4, toggle off", KeyCode.F4);
+World("after toggle-off");
 Press("F4, toggle on", KeyCode.F4);
 Frames(70);
 Call("OnDestroy");
