@@ -75,8 +75,8 @@ internal sealed class BallGlowFeature : Feature
         var m = r.sharedMaterial;
         if (m == null || cantGlow.Contains(m)) return;
         // Materials that cannot glow, or are already emissive, are left alone. They are cached
-        // until the next Unglow.
-        if (!EmissiveEdits.CanGlow(m) || m.GetColor(EmissiveColorId).maxColorComponent > 0.001f)
+        // until the next Unglow. One this feature switched on is its own to drive.
+        if (!edits.Holds(m) && (!EmissiveEdits.CanGlow(m) || m.GetColor(EmissiveColorId).maxColorComponent > 0.001f))
         {
             cantGlow.Add(m);
             return;

@@ -34,6 +34,7 @@ internal sealed class BallTrailFeature : Feature
         ball = null;
         haveLast = false;
         nextLookup = 0f;
+        sSec = sWidth = sOpa = -1f;   // the next trail is built afresh and styled again
     }
 
     protected override void Tick()

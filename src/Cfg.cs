@@ -242,7 +242,7 @@ namespace SBGVisuals
             Upscaler = E(c, S1, "Upscaler", UpscalerChoice.Game,
                 "How the scaled render reaches the screen: Game = the game's own, Linear, FSR1, STP or FSR3.");
             FsrSharpness = F(c, S1, "FsrSharpness", 0.5f, "Sharpening for FSR1 and FSR3, 0 to 1.", 0f, 1f);
-            Fsr3Probe = Tg(c, S1, "Fsr3ProbeEnabled", false, "FSR3 test passes that check the motion vectors and the frame before FSR3 runs.");
+            Fsr3Probe = Tg(c, S1, "Fsr3Probe", false, "Developer test passes that check the jitter, the motion vectors and the frame (see Fsr3ProbeMode). The probe and FSR3 are mutually exclusive: it runs with Upscaler = Game, never beside FSR3.");
             Fsr3ProbeMode = E(c, S1, "Fsr3ProbeMode", Fsr3Mode.AfterPost, "Where the FSR3 test passes run: AfterPost, BeforePost, BeforePostAfterPass or MotionView.");
             Fsr3MotionScale = Tx(c, S1, "Fsr3MotionScale", "auto", "Motion vector scale for FSR3: auto, or two factors such as -1,-1.");
             Fsr3Debug = Tg(c, S1, "Fsr3DebugLog", false, "Log FSR3 inputs and outputs once a second.");

@@ -58,6 +58,9 @@ namespace SBGVisuals
             return s.Color;
         }
 
+        /// <summary>True once Enable has switched this material on (until RestoreAll).</summary>
+        public bool Holds(Material m) => map.ContainsKey(m);
+
         public void SetColor(Material m, Color c)
         {
             m.SetColor(ColorProp, c);

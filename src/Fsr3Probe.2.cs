@@ -442,7 +442,7 @@ namespace SBGVisuals
             SetCommon(g, res.cameraDepthTexture, cd);
             // On platforms where UV starts at the top, v is flipped, so vp.y 0.2 becomes 0.8.
             float su = vp.x, sv = SystemInfo.graphicsUVStartsAtTop ? 1f - vp.y : vp.y;
-            // Off gives 16 steps, High gives 32, and any other quality gives 24.
+            // Low gives 16 steps, High gives 32, and any other quality gives 24.
             int steps = Cfg.RaysQ.Value == FxQuality.Low ? 16 : Cfg.RaysQ.Value == FxQuality.High ? 32 : 24;
             Mat.SetVector(SunId, new Vector4(su, sv, steps, 0.9f));
             Mat.SetVector(RayId, new Vector4(0.95f, 0.35f, 0f, 0f));

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using static SBGVisuals.Pure;
 using UnityEngine;
 
 namespace SBGVisuals;

@@ -1,6 +1,5 @@
 using System.Text;
 using Game.Rendering.Fog;
-using static SBGVisuals.Pure;
 using UnityEngine;
 using UnityEngine.Rendering;
 namespace SBGVisuals;

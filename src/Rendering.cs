@@ -93,8 +93,8 @@ namespace SBGVisuals
                 Feature.Put(st, d, "aa", (int)d.antialiasing, _ => (int)AAMode.None, v => d.antialiasing = (AAMode)(int)v);
                 return;
             }
-            // Choosing None restores the stock mode and quality rather than writing None.
-            if (Cfg.Aa.Value == AaChoice.None) { Restore(); return; }
+            // Choosing Off restores the stock mode and quality rather than writing None.
+            if (Cfg.Aa.Value == AaChoice.Off) { Restore(); return; }
             Feature.Put(st, d, "aa", (int)d.antialiasing, _ => (int)Map(Cfg.Aa.Value), v => d.antialiasing = (AAMode)(int)v);
             // Low and Medium map directly; any other quality maps to High.
             AAQRaw q = Cfg.AaQ.Value == FxQuality.Low ? AAQRaw.Low : Cfg.AaQ.Value == FxQuality.Medium ? AAQRaw.Medium : AAQRaw.High;

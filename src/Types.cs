@@ -5,8 +5,8 @@ namespace SBGVisuals
     // The config's choice lists and the small value types the features share. Each enum's names
     // are what the config file stores, so they stay as the descriptions in Cfg name them.
 
-    /// <summary>None and Game keep the game's own anti-aliasing; Off switches it off.</summary>
-    public enum AaChoice { Off, FXAA, SMAA, TAA, Game, None }
+    /// <summary>Off keeps the game's own anti-aliasing.</summary>
+    public enum AaChoice { Off, FXAA, SMAA, TAA }
     public enum FxQuality { Low, Medium, High }
     public enum AoQuality { Low, Medium, High }
     public enum QueuedFramesMode { GameDefault, One, Two, Three }

@@ -154,7 +154,7 @@ internal sealed class UpscalerFeature : Feature
         if (choice != UpscalerChoice.STP) return;
 
         // STP brings URP's own TAA: any other AA choice is overridden
-        if (Cfg.AaOn.Value && Cfg.Aa.Value != AaChoice.Game && Cfg.Aa.Value != AaChoice.TAA)
+        if (Cfg.AaOn.Value && Cfg.Aa.Value != AaChoice.Off && Cfg.Aa.Value != AaChoice.TAA)
             Say("aa" + Cfg.Aa.Value, "STP on: the AA choice " + Cfg.Aa.Value
                 + " is overridden, URP uses its own TAA");
 

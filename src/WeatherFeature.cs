@@ -1,13 +1,20 @@
 using System;
+using System.Reflection;
 using UnityEngine;
 
 namespace SBGVisuals
 {
-    /// <summary>The game's own wind: its direction and speed, and the top speed it can reach.</summary>
+    /// <summary>
+    /// The game's own wind: its direction and speed, and the top speed it can reach, read by
+    /// reflection from WindManager's two static properties (see Bindings.WindBindings).
+    /// </summary>
     internal static class Wind
     {
-        public static Vector3 Vector => WindManager.Instance != null ? WindManager.Instance.Wind : Vector3.zero;
-        public static float Max => WindManager.Instance != null ? WindManager.Instance.MaxWindSpeed : 0f;
+        const BindingFlags St = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        static readonly PropertyInfo wind = typeof(WindManager).GetProperty("Wind", St),
+            max = typeof(WindManager).GetProperty("MaxPossibleWindSpeed", St);
+        public static Vector3 Vector => wind != null ? (Vector3)wind.GetValue(null) : Vector3.zero;
+        public static float Max => max != null ? (float)max.GetValue(null) : 0f;
     }
 
     /// <summary>
@@ -22,6 +29,7 @@ namespace SBGVisuals
         ParticleSystem ps;
         Material mat;
         WeatherKind built = WeatherKind.Clear;
+        float leanX, leanZ;
 
         public override string Name => "C2 weather";
         protected override bool Enabled => Cfg.WeatherOn.Value;
@@ -94,7 +102,9 @@ namespace SBGVisuals
             built = kind;
         }
 
-        // Particles follow the camera; rain and snow lean with the wind, straight down at none.
+        // Particles follow the camera; rain and snow lean with the wind, straight down at none,
+        // smoothed over a second. With WindFollowEnabled off they keep a fixed slant, as a steady
+        // wind along x at a quarter of the top speed would give.
         protected override void Tick()
         {
             Camera cam = GameManager.Camera;
@@ -102,15 +112,19 @@ namespace SBGVisuals
             go.transform.position = cam.transform.position + Vector3.up * 15f;
             var vel = ps.velocityOverLifetime;
             float fall = kind == WeatherKind.Snow ? 1.5f : 12f;
-            Vector3 w = Cfg.WindFollowOn.Value && Wind.Max > 0f ? Wind.Vector / Wind.Max * fall * 0.5f : Vector3.zero;
-            vel.x = w.x; vel.y = -fall; vel.z = w.z;
+            bool follow = Cfg.WindFollowOn.Value;
+            Vector3 w = follow ? Wind.Vector : Vector3.right;
+            Pure.WindSlant(w.x, w.z, follow ? Wind.Max : 4f, fall * 0.5f, out float tx, out float tz);
+            leanX = Pure.Smooth(leanX, tx, Time.deltaTime, 1f);
+            leanZ = Pure.Smooth(leanZ, tz, Time.deltaTime, 1f);
+            vel.x = leanX; vel.y = -fall; vel.z = leanZ;
         }
 
         void Clear()
         {
             if (go != null) UnityEngine.Object.Destroy(go);
             if (mat != null) UnityEngine.Object.Destroy(mat);
-            go = null; ps = null; mat = null; built = WeatherKind.Clear;
+            go = null; ps = null; mat = null; built = WeatherKind.Clear; leanX = leanZ = 0f;
         }
 
         protected override void Restore()

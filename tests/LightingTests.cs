@@ -114,3 +114,42 @@ public class SunTests
         Object.Destroy(sun.gameObject);
     }
 }
+
+public class BallGlowTests
+{
+    [Fact]
+    public void TheOwnBallGlowsAsTheNightDeepensAndToggleTakesTheGlowAway()
+    {
+        var sun = new GameObject("Sun").AddComponent<Light>();
+        sun.type = LightType.Directional;
+        sun.intensity = 2f;
+        RenderSettings.sun = sun;
+        var golfer = new GameObject("Player").AddComponent<PlayerGolfer>();
+        GameManager.LocalPlayerAsGolfer = golfer;
+        golfer.OwnBall = new GameObject("Ball").AddComponent<GolfBall>();
+        var mesh = new GameObject("Ball mesh").AddComponent<MeshRenderer>();
+        mesh.transform.SetParent(golfer.OwnBall.transform);
+        var toon = new Material(new Shader("Custom/ToonShader", ("_EmissiveColor", ShaderPropertyType.Color), ("_BaseColor", ShaderPropertyType.Color)));
+        toon.SetColor("_BaseColor", new Color(1f, 0.5f, 0f, 1f));
+        mesh.sharedMaterial = toon;
+        var h = new Host();
+        Cfg.TodSeconds.Value = 0.5f;
+        Cfg.BallGlowStrength.Value = 0.8f;
+        Assert.True(Tod.Set("Night"));
+        h.Frames(120);
+        var block = new MaterialPropertyBlock();
+        mesh.GetPropertyBlock(block);
+        float level = 0.8f * (1f - Tod.OurLum / Tod.StockLum);   // strength times how much the night darkens the game's sun
+        Assert.True(level > 0.1f);
+        Assert.Equal(level, block.GetColor("_EmissiveColor").r, 0.011f);   // changes under 0.01 are skipped
+        Assert.Equal(level * 0.5f, block.GetColor("_EmissiveColor").g, 0.011f);
+        Assert.True(toon.IsKeywordEnabled("_EMISSIVEENABLE_ON"));
+
+        h.Press(KeyCode.F4);
+        Assert.False(mesh.HasPropertyBlock());
+        Assert.False(toon.IsKeywordEnabled("_EMISSIVEENABLE_ON"));
+        h.Call("OnDestroy");
+        GameManager.LocalPlayerAsGolfer = null;
+        foreach (var o in new Component[] { sun, golfer, golfer.OwnBall, mesh }) Object.Destroy(o.gameObject);
+    }
+}

@@ -36,9 +36,7 @@ public class WeatherTests
     public void ShiftCycleKeyStepsTheWeatherWithParticlesOvercastAndWind()
     {
         var h = new Host();
-        var wind = new GameObject("wind").AddComponent<WindManager>();
-        WindManager.Instance = wind;
-        wind.Wind = new Vector3(5f, 0f, 0f);
+        WindManager.Wind = new Vector3(5f, 0f, 0f);   // half the top speed of 10
         WeatherFeature.Set("Clear");   // the choice is static and outlives an earlier test's plug-in
         h.Frames(1);
         Assert.Equal("Clear", WeatherFeature.Current);
@@ -49,7 +47,14 @@ public class WeatherTests
         var ps = GameObject.Find("SBGVisuals weather").GetComponent<ParticleSystem>();
         Assert.Equal(900, ps.main.maxParticles);            // 0.6 of 1500
         Assert.Equal(1f, Tod.Overcast);
-        Assert.True(ps.velocityOverLifetime.x > 0f && ps.velocityOverLifetime.y < 0f);
+        Assert.InRange(ps.velocityOverLifetime.x, 0.01f, 1f);   // on its way to 3, smoothed over a second
+        Assert.Equal(-12f, ps.velocityOverLifetime.y);
+        h.Frames(400);
+        Assert.Equal(3f, ps.velocityOverLifetime.x, 2);          // half of the top lean, 6
+        Cfg.WindFollowOn.Value = false;
+        h.Frames(400);
+        Assert.Equal(1.5f, ps.velocityOverLifetime.x, 2);        // the fixed slant
+        Cfg.WindFollowOn.Value = true;
 
         h.Press(KeyCode.F10, shift: true);
         h.Press(KeyCode.F10, shift: true);
@@ -60,5 +65,6 @@ public class WeatherTests
         Assert.Null(GameObject.Find("SBGVisuals weather"));
         Assert.Equal(0f, Tod.Overcast);
         h.Call("OnDestroy");
+        WindManager.Wind = Vector3.zero;
     }
 }

@@ -35,6 +35,18 @@ public class QualityTests
     }
 
     [Fact]
+    public void AaOffKeepsTheGamesOwnAa()
+    {
+        var h = new Host(_ => GameManager.Camera.GetUniversalAdditionalCameraData().antialiasing = AntialiasingMode.FastApproximateAntialiasing);
+        h.Frames(2);
+        Assert.Equal(AntialiasingMode.SubpixelMorphologicalAntiAliasing, GameManager.Camera.GetUniversalAdditionalCameraData().antialiasing);
+        Cfg.Aa.Value = AaChoice.Off;
+        h.Frames(2);
+        Assert.Equal(AntialiasingMode.FastApproximateAntialiasing, GameManager.Camera.GetUniversalAdditionalCameraData().antialiasing);
+        h.Call("OnDestroy");
+    }
+
+    [Fact]
     public void UpscalerChoiceSetsTheUrpFilterBelowNativeScale()
     {
         var h = new Host();

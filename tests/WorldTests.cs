@@ -21,6 +21,10 @@ public class WorldTests
 
         h.Press(KeyCode.F4);
         Assert.Null(GameObject.Find("SBGVisuals ball trail"));
+        h.Press(KeyCode.F4);   // back on: the new trail is styled as the config says
+        for (int i = 0; i < 40; i++) { golfer.OwnBall.transform.position = new Vector3(20f - i * 0.5f, 1f, 0f); h.Frames(1); }
+        var again = GameObject.Find("SBGVisuals ball trail").GetComponent<TrailRenderer>();
+        Assert.Equal((0.6f, 0.08f), (again.time, again.widthMultiplier));
         h.Call("OnDestroy");
         GameManager.LocalPlayerAsGolfer = null;
     }

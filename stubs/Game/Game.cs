@@ -113,12 +113,11 @@ public class FirstPersonCameraModule : CameraModule
     public void CancelFovOverrideInstantly() => FovOverride = null;
 }
 public class OrbitCameraModule : CameraModule { }
-/// <summary>The game's wind: its current vector and the top speed it reaches.</summary>
+/// <summary>The game's wind: its current vector and the top speed it reaches (statics the host sets).</summary>
 public class WindManager : MonoBehaviour
 {
-    public static WindManager Instance { get; set; }
-    public Vector3 Wind { get; set; }
-    public float MaxWindSpeed { get; set; } = 10f;
+    public static Vector3 Wind { get; set; }
+    public static float MaxPossibleWindSpeed { get; set; } = 10f;
 }
 /// <summary>The game's marker for a screen-space planar reflection surface.</summary>
 public class SsprPlaneObject : MonoBehaviour { }
