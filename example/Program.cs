@@ -39,11 +39,14 @@ var plugin = host.AddComponent<SBGVisuals.Plugin>();
 plugin.Logger.LogEvent += (level, line) => Console.WriteLine($"[{level,-7}] {line}");
 void Call(string message) => typeof(SBGVisuals.Plugin).GetMethod(message, BindingFlags.Instance | BindingFlags.NonPublic)?.Invoke(plugin, null);
 
-UnityEngine.Rendering.GraphicsSettings.defaultRenderPipeline = new UnityEngine.Rendering.Universal.UniversalRenderPipelineAsset();
+// The game's URP asset: one renderer whose data holds the HTrace AO feature.
+var rendererData = ScriptableObject.CreateInstance<UnityEngine.Rendering.Universal.ScriptableRendererData>();
+rendererData.rendererFeatures.Add(ScriptableObject.CreateInstance<HTraceAO.Rendering.URP.Infrastructure.HTraceAORendererFeature>());
+UnityEngine.Rendering.GraphicsSettings.defaultRenderPipeline = UnityEngine.Rendering.Universal.UniversalRenderPipelineAsset.Create(rendererData);
 GameManager.SetGameCamera(new GameObject("Main Camera").AddComponent<Camera>());
 Call("Awake");
 Call("Start");
-void Frames(int n) { for (int i = 0; i < n; i++) { System.Threading.Thread.Sleep(16); Time.Step(1f / 60f); Call("Update"); UnityEngine.Rendering.RenderPipelineManager.RenderCamera(GameManager.Camera); Event.current = new Event { type = EventType.Repaint }; Call("OnGUI"); } }
+void Frames(int n) { for (int i = 0; i < n; i++) { System.Threading.Thread.Sleep(16); Time.Step(1f / 60f); Call("Update"); Canvas.SendWillRenderCanvases(); UnityEngine.Rendering.RenderPipelineManager.RenderCamera(GameManager.Camera); Event.current = new Event { type = EventType.Repaint }; Call("OnGUI"); } }
 void Press(string what, KeyCode k, bool shift = false, bool control = false)
 {
     Console.WriteLine($"-- key: {what}");

@@ -22,7 +22,7 @@ public class FxTests
 
         h.Press(KeyCode.F4);
         RenderPipelineManager.RenderCamera(GameManager.Camera);
-        Assert.Empty(queued);
+        Assert.Empty(queued.OfType<FxPass>());
         h.Call("OnDestroy");
     }
 
@@ -33,7 +33,7 @@ public class FxTests
         h.Frames(2);
         Assert.Contains(h.Log, l => l.StartsWith("shader bundle unavailable, outlines/god rays/SSR stay off"));
         RenderPipelineManager.RenderCamera(GameManager.Camera);
-        Assert.Empty(GameManager.Camera.GetUniversalAdditionalCameraData().scriptableRenderer.Queued);
+        Assert.Empty(GameManager.Camera.GetUniversalAdditionalCameraData().scriptableRenderer.Queued.OfType<FxPass>());
         h.Call("OnDestroy");
     }
 }

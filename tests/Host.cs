@@ -6,6 +6,7 @@ using System.Reflection;
 using SBGVisuals;
 using UnityEngine;
 using UnityEngine.Rendering;
+using UnityEngine.Rendering.RenderGraphModule;
 using UnityEngine.Rendering.Universal;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -15,7 +16,17 @@ sealed class Host
 {
     public readonly Plugin Plugin;
     public readonly List<string> Log = new List<string>();
-    public readonly UniversalRenderPipelineAsset Asset = new UniversalRenderPipelineAsset();
+    /// <summary>The game's URP asset: one renderer whose data holds the HTrace AO feature.</summary>
+    public readonly UniversalRenderPipelineAsset Asset = UniversalRenderPipelineAsset.Create(Renderer());
+    /// <summary>The render graph of the last frame's game camera.</summary>
+    public RenderGraph Graph;
+
+    static ScriptableRendererData Renderer()
+    {
+        var data = ScriptableObject.CreateInstance<ScriptableRendererData>();
+        data.rendererFeatures.Add(ScriptableObject.CreateInstance<HTraceAO.Rendering.URP.Infrastructure.HTraceAORendererFeature>());
+        return data;
+    }
     public readonly string Root;
 
     public Host(Action<string> beforeStart = null)
@@ -29,10 +40,10 @@ sealed class Host
         typeof(GrassRings).GetField("down", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         ((System.Collections.IList)typeof(FxHost).GetField("fx", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         Rt.On = true;
-        Plugin = new GameObject("BepInEx_Manager").AddComponent<Plugin>();
-        Plugin.Logger.LogEvent += (l, m) => { lock (Log) Log.Add(m); };
         GameManager.SetGameCamera(new GameObject("Main Camera").AddComponent<Camera>());
         beforeStart?.Invoke(BepInEx.Paths.ConfigPath);
+        Plugin = new GameObject("BepInEx_Manager").AddComponent<Plugin>();
+        Plugin.Logger.LogEvent += (l, m) => { lock (Log) Log.Add(m); };
         Call("Awake");
         Call("Start");
     }
@@ -41,7 +52,13 @@ sealed class Host
 
     public void Frames(int n)
     {
-        for (int i = 0; i < n; i++) { Time.Step(1f / 60f); Call("Update"); Event.current = new Event { type = EventType.Repaint }; Call("OnGUI"); }
+        for (int i = 0; i < n; i++)
+        {
+            Time.Step(1f / 60f); Call("Update");
+            Canvas.SendWillRenderCanvases();
+            Graph = RenderPipelineManager.RenderCamera(GameManager.Camera);
+            Event.current = new Event { type = EventType.Repaint }; Call("OnGUI");
+        }
     }
 
     /// <summary>Runs frames until the condition holds, for at most ten seconds.</summary>

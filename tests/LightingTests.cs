@@ -1,3 +1,4 @@
+using System.Linq;
 using SBGVisuals;
 using UnityEngine;
 using UnityEngine.Rendering;
@@ -74,6 +75,25 @@ public class LightingTests
 public class AoTests
 {
     [Fact]
+    public void GrassLeavesTheDepthThatHTraceReadsAndComesBackOnToggle()
+    {
+        var grass = new GameObject("Terrain grass").AddComponent<TerrainGrassRenderer>();
+        var mat = (Material)typeof(TerrainGrassRenderer).GetField("materialInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(grass);
+        var h = new Host();
+        h.Frames(2);
+        Assert.Equal(2137, mat.renderQueue);   // a queue of its own
+        var gbuffer = h.Graph.Passes.Single(p => p.Name == "HTrace GBuffer");
+        Assert.True(h.Graph.Passes.Single(p => p.Name == "SBG AO grass-free depth").Ran);
+        Assert.Equal("_SBGAoDepth", h.Graph.GetTextureDesc(gbuffer.Reads[0]).name);
+
+        h.Press(KeyCode.F4);
+        Assert.Equal(2000, mat.renderQueue);
+        Assert.Equal("_CameraDepthTexture", h.Graph.GetTextureDesc(h.Graph.Passes.Single(p => p.Name == "HTrace GBuffer").Reads[0]).name);
+        h.Call("OnDestroy");
+        Object.Destroy(grass.gameObject);
+    }
+
+    [Fact]
     public void AoQualityPicksTheHTraceGtaoSettingsAndToggleTurnsItOff()
     {
         var h = new Host();
@@ -95,6 +115,22 @@ public class AoTests
 
 public class SunTests
 {
+    [Fact]
+    public void ASunColourWrittenInTheConfigFileTintsTheSun()
+    {
+        var sun = new GameObject("Sun").AddComponent<Light>();
+        sun.type = LightType.Directional;
+        RenderSettings.sun = sun;
+        var h = new Host(config => System.IO.File.WriteAllText(System.IO.Path.Combine(config, "com.galverel.sbgvisuals.cfg"), "[03 Lighting]\nSunColor = FF8040FF\n"));
+        Cfg.TodSeconds.Value = 0.5f;
+        Assert.True(Tod.Set("Course's own"));
+        h.Frames(120);
+        Assert.Equal((1f, 0.5f, 0.25f), (sun.color.r, (float)System.Math.Round(sun.color.g, 2), (float)System.Math.Round(sun.color.b, 2)));
+        Assert.Contains("SunColor = FF8040FF", System.IO.File.ReadAllText(System.IO.Path.Combine(BepInEx.Paths.ConfigPath, "com.galverel.sbgvisuals.cfg")));
+        h.Call("OnDestroy");
+        Object.Destroy(sun.gameObject);
+    }
+
     [Fact]
     public void NightDimsTheSunAndToggleGivesTheGamesSunBack()
     {

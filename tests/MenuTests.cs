@@ -16,7 +16,9 @@ public class MenuTests
         var menu = SettingsMenu.Make();
         Assert.True(h.FramesUntil(() => h.Log.Any(l => l.StartsWith("settings menu: SBG Visuals section added"))));
 
+        Assert.Equal(new[] { "Off", "On" }, menu.vsync.GetComponentInChildren<TMPro.TMP_Dropdown>().options);   // the game's row keeps its own
         var ao = Host.Row(menu, "Ambient occlusion");
+        Assert.Equal(new[] { "On", "Off" }, ao.GetComponentInChildren<TMPro.TMP_Dropdown>().options);
         Assert.Equal(Cfg.AoOn.Value ? 0 : 1, ao.value);   // On is the first name
         ao.value = 1;
         Assert.False(Cfg.AoOn.Value);

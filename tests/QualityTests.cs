@@ -55,6 +55,8 @@ public class QualityTests
         h.Frames(2);
         Assert.Equal(0.75f, h.Asset.renderScale);
         Assert.Equal(UpscalingFilterSelection.FSR, h.Asset.upscalingFilter);
+        h.Frames(4);   // the probe logs what URP resolved for the camera, four frames on
+        Assert.Contains(h.Log, l => l.StartsWith("SBGVisuals upscaler: probe camera 'Main Camera' choice=FSR1 STP enabled=False resolved filter=FSR"));
         h.Press(KeyCode.F4);
         Assert.Equal(UpscalingFilterSelection.Auto, h.Asset.upscalingFilter);
         h.Call("OnDestroy");

@@ -18,6 +18,14 @@ public class WorldTests
         Assert.NotNull(trail);
         Assert.True(trail.GetComponent<TrailRenderer>().emitting);
         Assert.Equal(golfer.OwnBall.transform.position, trail.transform.position);
+        var post = PostProcessingManager.Make();   // under the hazard the trail stops, and comes back out of it
+        post.SetUnderHazard(true);
+        h.Frames(1);
+        Assert.False(trail.GetComponent<TrailRenderer>().emitting);
+        post.SetUnderHazard(false);
+        for (int i = 40; i < 44; i++) { golfer.OwnBall.transform.position = new Vector3(i * 0.5f, 1f, 0f); h.Frames(1); }
+        Assert.True(trail.GetComponent<TrailRenderer>().emitting);
+        Object.Destroy(post.gameObject);
 
         h.Press(KeyCode.F4);
         Assert.Null(GameObject.Find("SBGVisuals ball trail"));
@@ -54,6 +62,13 @@ public class WorldTests
         Cfg.GrassDist.Value = 2f;
         Assert.True(h.FramesUntil(() => grass.lodData != stock));
         Assert.True(grass.lodData[grass.lodData.Length - 1].farDist > 60f);
+        foreach (float d in new[] { 1.5f, 2.5f })   // changed again and again in one run
+        {
+            var before = grass.lodData;
+            Cfg.GrassDist.Value = d;
+            Assert.True(h.FramesUntil(() => grass.lodData != before));
+        }
+        Assert.DoesNotContain(h.Log, l => l.StartsWith("A11"));
 
         h.Press(KeyCode.F4);
         Assert.True(h.FramesUntil(() => grass.lodData == stock));

@@ -67,17 +67,26 @@ namespace BepInEx.Configuration
         protected ConfigEntryBase(ConfigFile file, ConfigDefinition def, Type type, object defaultValue, ConfigDescription desc)
         { ConfigFile = file; Definition = def; SettingType = type; DefaultValue = defaultValue; Description = desc ?? new ConfigDescription(""); }
 
-        public string GetSerializedValue() => BoxedValue is IFormattable f ? f.ToString(null, CultureInfo.InvariantCulture) : BoxedValue?.ToString() ?? "";
+        // A colour is written as RRGGBBAA hex, as BepInEx writes one.
+        public string GetSerializedValue() => BoxedValue is UnityEngine.Color c ? string.Concat(new[] { c.r, c.g, c.b, c.a }.Select(x => ((int)Math.Round(Math.Min(1f, Math.Max(0f, x)) * 255f)).ToString("X2")))
+            : BoxedValue is IFormattable f ? f.ToString(null, CultureInfo.InvariantCulture) : BoxedValue?.ToString() ?? "";
         public void SetSerializedValue(string s)
         {
             try
             {
                 object v = SettingType.IsEnum ? Enum.Parse(SettingType, s.Trim(), true)
                     : SettingType == typeof(string) ? s
+                    : SettingType == typeof(UnityEngine.Color) ? ParseColor(s.Trim().TrimStart('#'))
                     : Convert.ChangeType(s.Trim(), SettingType, CultureInfo.InvariantCulture);
                 BoxedValue = v;
             }
             catch (Exception) { }
+        }
+        static UnityEngine.Color ParseColor(string hex)
+        {
+            if (hex.Length != 6 && hex.Length != 8) throw new FormatException(hex);
+            float At(int i) => i < hex.Length ? int.Parse(hex.Substring(i, 2), NumberStyles.HexNumber) / 255f : 1f;
+            return new UnityEngine.Color(At(0), At(2), At(4), At(6));
         }
     }
 
@@ -171,6 +180,7 @@ namespace BepInEx.Configuration
                 foreach (var e in g)
                 {
                     if (!string.IsNullOrEmpty(e.Description.Description)) sb.Append("## ").Append(e.Description.Description.Replace("\n", "\n## ")).Append('\n');
+                    if (e.SettingType.IsEnum) sb.Append("# Acceptable values: ").Append(string.Join(", ", Enum.GetNames(e.SettingType))).Append('\n');
                     sb.Append(e.Definition.Key).Append(" = ").Append(e.GetSerializedValue()).Append("\n\n");
                 }
             }

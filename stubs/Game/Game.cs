@@ -122,23 +122,36 @@ public class WindManager : MonoBehaviour
 /// <summary>The game's marker for a screen-space planar reflection surface.</summary>
 public class SsprPlaneObject : MonoBehaviour { }
 
-public static class PlayerMovement
+public class PlayerMovement : MonoBehaviour
 {
     public static event Action LocalPlayerTeleportedToRespawnPosition;
     /// <summary>The local player is put back at a respawn point.</summary>
     public static void Respawn() => LocalPlayerTeleportedToRespawnPosition?.Invoke();
+    public bool IsVisible { get; set; } = true;
 }
 
 public class HudManager : SingletonBehaviour<HudManager>
 {
     float externalAlpha = 1f;
-    public void SetExternalAlpha(float a) => externalAlpha = a;
 }
 
 public class PostProcessingManager : SingletonBehaviour<PostProcessingManager>
 {
     Volume baseVolume;
-    public void SetBaseVolume(Volume v) => baseVolume = v;
+    Volume underOutOfBoundsHazardVolume;
+
+    /// <summary>Places the manager as the game's scene holds it: the base volume and the hazard
+    /// volume, which is off until the player is under the hazard.</summary>
+    public static PostProcessingManager Make()
+    {
+        var m = new GameObject("PostProcessingManager").AddComponent<PostProcessingManager>();
+        m.baseVolume = m.gameObject.AddComponent<Volume>();
+        m.underOutOfBoundsHazardVolume = new GameObject("Under hazard").AddComponent<Volume>();
+        m.SetUnderHazard(false);
+        return m;
+    }
+    /// <summary>The game: the local player's camera goes under the hazard surface or comes out.</summary>
+    public void SetUnderHazard(bool under) { underOutOfBoundsHazardVolume.enabled = under; underOutOfBoundsHazardVolume.weight = under ? 1f : 0f; }
 }
 
 // Settings menu -------------------------------------------------------------------------------
@@ -207,8 +220,7 @@ public class SliderOption : MonoBehaviour
 
 public class SingleAxisNavigationGroup : MonoBehaviour
 {
-    public int Updates { get; private set; }
-    public void UpdateNavigation() => Updates++;
+    public void UpdateNavigation() { }
 }
 
 public class UiTooltip : MonoBehaviour { }
@@ -256,13 +268,11 @@ public struct ActiveGolfCartSeat
 public class ItemSettings { public float RailgunZoomCameraLocalHeight = 1.6f; }
 public class LayerSettings { public int ItemsLayer = 9; }
 
-public class PlayerMovementState { public bool IsVisible { get; set; } = true; }
-
 public class PlayerInfo : MonoBehaviour
 {
     public PlayerCosmetics Cosmetics { get; set; } = new PlayerCosmetics();
     public ActiveGolfCartSeat ActiveGolfCartSeat { get; set; }
-    public PlayerMovementState Movement { get; set; } = new PlayerMovementState();
+    public PlayerMovement Movement => GetComponent<PlayerMovement>();
 }
 
 public class PlayerCosmetics { public PlayerCosmeticsSwitcher Switcher { get; set; } }
@@ -272,9 +282,8 @@ public class PlayerCosmeticsSwitcher : MonoBehaviour
     int renderFeatureFlags;
     public Renderer bodyRenderer;
     public Renderer shoesRenderer;
-    public int Updates { get; private set; }
     public void SetRenderFeatureFlags(int f) => renderFeatureFlags = f;
-    public void UpdateVisibilityAndActiveRenderFeatures() => Updates++;
+    public void UpdateVisibilityAndActiveRenderFeatures() { }
 }
 
 public class GolfBall : MonoBehaviour { public bool IsHidden { get; set; } }
@@ -321,19 +330,18 @@ public class TerrainGrassRendererSharedSettings : ScriptableObject
 
 public class TerrainGrassRenderer : MonoBehaviour
 {
-    Material materialInstance;
+    Material materialInstance = new Material((Shader)null) { name = "Terrain grass" };
     RenderParams renderParams = new RenderParams { matProps = new MaterialPropertyBlock() };
-    object[] lodBatches;
+    /// <summary>Batches in flight while a mesh is built; empty once it is.</summary>
+    List<object> lodBatches = new List<object>();
     Mesh[] grassMeshes;
     public TerrainGrassRendererSettings Settings { get; set; }
-    public void SetMaterial(Material m) => materialInstance = m;
     void UpdateGrassMesh()
     {
         var lods = GameManager.SharedGrassSettings?.lodData ?? new TerrainGrassRendererSharedSettings.LodData[0];
         grassMeshes = new Mesh[lods.Length];
-        lodBatches = new object[lods.Length];
+        lodBatches.Clear();
     }
-    public void Build() => UpdateGrassMesh();
 }
 
 // Effects --------------------------------------------------------------------------------------
@@ -361,7 +369,6 @@ public class ObjectPool<T>
 public class VfxPersistentData : SingletonBehaviour<VfxPersistentData>
 {
     Dictionary<VfxType, ObjectPool<PoolableParticleSystem>> vfxPools = new Dictionary<VfxType, ObjectPool<PoolableParticleSystem>>();
-    public ObjectPool<PoolableParticleSystem> Pool(VfxType t) { if (!vfxPools.TryGetValue(t, out var p)) vfxPools[t] = p = new ObjectPool<PoolableParticleSystem>(); return p; }
 }
 
 // HUD panels the HUD size rows scale.

@@ -1,6 +1,8 @@
 // Stand-in for the HTrace AO asset (HTraceAO.Rendering.*): its volume component with the
-// parameters the plug-in overrides, and its renderer feature holding a private gbuffer pass.
+// parameters the plug-in overrides, and its renderer feature holding a private gbuffer pass that
+// reads the camera depth.
 using UnityEngine.Rendering;
+using UnityEngine.Rendering.RenderGraphModule;
 using UnityEngine.Rendering.Universal;
 
 namespace HTraceAO.Rendering.Shared.Globals
@@ -30,14 +32,25 @@ namespace HTraceAO.Rendering.URP.Infrastructure
         public ClampedFloatParameter DirectLightingOcclusion { get; } = new ClampedFloatParameter(0.5f, 0f, 1f);
     }
 
+    /// <summary>Reads the camera depth texture for the AO input.</summary>
     sealed class GBufferPass : ScriptableRenderPass
     {
+        sealed class Data { }
         public GBufferPass() { renderPassEvent = RenderPassEvent.AfterRenderingOpaques; }
+        public override void RecordRenderGraph(RenderGraph g, ContextContainer frameData)
+        {
+            using (var b = g.AddRasterRenderPass<Data>("HTrace GBuffer", out _))
+            {
+                b.UseTexture(frameData.Get<UniversalResourceData>().cameraDepthTexture);
+                b.SetRenderFunc((Data d, RasterGraphContext c) => { });
+            }
+        }
     }
 
     public class HTraceAORendererFeature : ScriptableRendererFeature
     {
         ScriptableRenderPass _gBufferPass;
         public override void Create() { _gBufferPass = new GBufferPass(); }
+        public override void AddRenderPasses(ScriptableRenderer renderer, ref RenderingData renderingData) => renderer.EnqueuePass(_gBufferPass);
     }
 }

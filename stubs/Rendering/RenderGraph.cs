@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.Rendering.RenderGraphModule: a render graph that records passes and
-// the textures they declare. Nothing is executed on a GPU.
+// Stand-in for UnityEngine.Rendering.RenderGraphModule: a render graph that records passes, the
+// textures they declare and their render functions, and runs each function with its pass data
+// once recording ends. Nothing is executed on a GPU.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Experimental.Rendering;
@@ -31,7 +32,7 @@ namespace UnityEngine.Rendering.RenderGraphModule
         public TextureDimension dimension;
         public TextureDesc(int w, int h) : this() { width = w; height = h; slices = 1; msaaSamples = MSAASamples.None; dimension = TextureDimension.Tex2D; }
         public TextureDesc(int w, int h, bool dynamicResolution, bool xrReady) : this(w, h) { }
-        public TextureDesc(RenderTextureDescriptor d) : this(d.width, d.height) { colorFormat = format = d.graphicsFormat; }
+        public TextureDesc(RenderTextureDescriptor d) : this(d.width, d.height) { colorFormat = format = d.graphicsFormat; msaaSamples = (MSAASamples)Math.Max(1, d.msaaSamples); }
         public Vector2Int CalculateFinalDimensions() => new Vector2Int(width, height);
     }
     public enum MSAASamples { None = 1, MSAA2x = 2, MSAA4x = 4, MSAA8x = 8 }
@@ -60,19 +61,21 @@ namespace UnityEngine.Rendering.RenderGraphModule
         void SetRenderFunc<PassData>(BaseRenderFunc<PassData, UnsafeGraphContext> f) where PassData : class, new();
     }
 
-    /// <summary>One recorded pass: its name and what it declared.</summary>
+    /// <summary>One recorded pass: its name, what it declared and its render function.</summary>
     public sealed class RecordedPass
     {
         public string Name;
         public readonly List<TextureHandle> Reads = new List<TextureHandle>();
         public readonly List<TextureHandle> Writes = new List<TextureHandle>();
-        public bool HasFunc;
+        internal Action Run;
+        public bool Ran { get; internal set; }
     }
 
     sealed class Builder : IRasterRenderGraphBuilder, IUnsafeRenderGraphBuilder
     {
         readonly RecordedPass p;
-        public Builder(RecordedPass p) { this.p = p; }
+        readonly object data;
+        public Builder(RecordedPass p, object data) { this.p = p; this.data = data; }
         public void UseTexture(in TextureHandle t, AccessFlags f = AccessFlags.Read) { if ((f & AccessFlags.Read) != 0) p.Reads.Add(t); if ((f & AccessFlags.Write) != 0) p.Writes.Add(t); }
         public void UseRendererList(in RendererListHandle l) { }
         public void AllowPassCulling(bool v) { }
@@ -80,8 +83,8 @@ namespace UnityEngine.Rendering.RenderGraphModule
         public void SetGlobalTextureAfterPass(in TextureHandle t, int id) { }
         public void SetRenderAttachment(TextureHandle t, int i, AccessFlags f = AccessFlags.Write) => p.Writes.Add(t);
         public void SetRenderAttachmentDepth(TextureHandle t, AccessFlags f = AccessFlags.Write) => p.Writes.Add(t);
-        public void SetRenderFunc<PassData>(BaseRenderFunc<PassData, RasterGraphContext> f) where PassData : class, new() => p.HasFunc = f != null;
-        public void SetRenderFunc<PassData>(BaseRenderFunc<PassData, UnsafeGraphContext> f) where PassData : class, new() => p.HasFunc = f != null;
+        public void SetRenderFunc<PassData>(BaseRenderFunc<PassData, RasterGraphContext> f) where PassData : class, new() => p.Run = () => f((PassData)data, new RasterGraphContext());
+        public void SetRenderFunc<PassData>(BaseRenderFunc<PassData, UnsafeGraphContext> f) where PassData : class, new() => p.Run = () => f((PassData)data, new UnsafeGraphContext());
         public void Dispose() { }
     }
 
@@ -101,9 +104,12 @@ namespace UnityEngine.Rendering.RenderGraphModule
         public RendererListHandle CreateRendererList(in RendererListParams p) => new RendererListHandle { id = 1 };
 
         public IRasterRenderGraphBuilder AddRasterRenderPass<PassData>(string name, out PassData data) where PassData : class, new()
-        { data = new PassData(); var p = new RecordedPass { Name = name }; Passes.Add(p); return new Builder(p); }
+        { data = new PassData(); var p = new RecordedPass { Name = name }; Passes.Add(p); return new Builder(p, data); }
         public IUnsafeRenderGraphBuilder AddUnsafePass<PassData>(string name, out PassData data) where PassData : class, new()
-        { data = new PassData(); var p = new RecordedPass { Name = name }; Passes.Add(p); return new Builder(p); }
+        { data = new PassData(); var p = new RecordedPass { Name = name }; Passes.Add(p); return new Builder(p, data); }
+
+        /// <summary>Recording has ended: each pass's render function runs with its pass data, in order.</summary>
+        internal void Execute() { foreach (var p in Passes) { p.Run?.Invoke(); p.Ran = p.Run != null; } }
     }
 }
 

@@ -112,13 +112,16 @@ namespace UnityEngine.Rendering
     {
         public static event Action<ScriptableRenderContext, Camera> beginCameraRendering;
         public static event Action<ScriptableRenderContext, Camera> endCameraRendering;
-        /// <summary>Host side: the pipeline starts and ends one camera's frame.</summary>
-        public static void RenderCamera(Camera cam)
+        /// <summary>Host side: the pipeline renders one camera's frame; gives the graph it recorded and ran.</summary>
+        public static RenderGraphModule.RenderGraph RenderCamera(Camera cam)
         {
             // Passes are enqueued anew for each frame of a camera.
-            cam.GetComponent<Universal.UniversalAdditionalCameraData>()?.scriptableRenderer?.Queued.Clear();
+            var renderer = Universal.CameraExtensions.GetUniversalAdditionalCameraData(cam).scriptableRenderer;
+            renderer.Queued.Clear();
             beginCameraRendering?.Invoke(default, cam);
+            var graph = renderer.Render(cam, GraphicsSettings.currentRenderPipeline as Universal.UniversalRenderPipelineAsset);
             endCameraRendering?.Invoke(default, cam);
+            return graph;
         }
     }
 

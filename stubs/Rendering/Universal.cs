@@ -1,8 +1,10 @@
 // Stand-in for URP (UnityEngine.Rendering.Universal): the pipeline asset, per-camera data, the
 // renderer and its pass queue, the frame data a render-graph pass reads, and the volume
-// components the plug-in overrides. Settings keep what is set; the renderer only queues passes.
+// components the plug-in overrides. Settings keep what is set; the renderer records the passes it
+// is handed, in event order, into a render graph and runs them (nothing is drawn).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.Experimental.Rendering;
 using UnityEngine.Rendering.RenderGraphModule;
 
@@ -39,13 +41,26 @@ namespace UnityEngine.Rendering.Universal
         public bool supportsHDR { get; set; } = true;
         /// <summary>The renderers this asset lists; URP keeps them in a private array.</summary>
         internal ScriptableRendererData[] m_RendererDataList = new ScriptableRendererData[0];
+
+        /// <summary>An asset with one renderer, as a host builds one; the renderer's features are created.</summary>
+        public static UniversalRenderPipelineAsset Create(ScriptableRendererData rendererData = null)
+        {
+            var a = CreateInstance<UniversalRenderPipelineAsset>();
+            if (rendererData == null) return a;
+            a.m_RendererDataList = new[] { rendererData };
+            foreach (var f in rendererData.rendererFeatures) f.Create();
+            return a;
+        }
     }
+
+    public struct RenderingData { }
 
     public abstract class ScriptableRendererFeature : ScriptableObject
     {
         public bool isActive { get; private set; } = true;
         public void SetActive(bool v) => isActive = v;
         public virtual void Create() { }
+        public virtual void AddRenderPasses(ScriptableRenderer renderer, ref RenderingData renderingData) { }
     }
 
     public class ScriptableRendererData : ScriptableObject
@@ -66,6 +81,37 @@ namespace UnityEngine.Rendering.Universal
     {
         public List<ScriptableRenderPass> Queued { get; } = new List<ScriptableRenderPass>();
         public void EnqueuePass(ScriptableRenderPass p) => Queued.Add(p);
+
+        /// <summary>One frame of the camera: the features add their passes, every pass records into
+        /// a render graph in event order with the frame's data, then the graph runs.</summary>
+        internal RenderGraph Render(Camera cam, UniversalRenderPipelineAsset asset)
+        {
+            var camData = cam.GetUniversalAdditionalCameraData();
+            var fd = new ContextContainer();
+            var cd = fd.Get<UniversalCameraData>();
+            float scale = asset != null ? asset.renderScale : 1f;
+            cd.camera = cam;
+            cd.renderScale = scale;
+            cd.antialiasing = camData.antialiasing;
+            cd.postProcessEnabled = camData.renderPostProcessing;
+            cd.upscalingFilter = asset != null ? asset.upscalingFilter : UpscalingFilterSelection.Auto;
+            cd.cameraTargetDescriptor = new RenderTextureDescriptor((int)(cam.pixelWidth * scale), (int)(cam.pixelHeight * scale),
+                GraphicsFormat.B10G11R11_UFloatPack32, GraphicsFormat.D32_SFloat_S8_UInt) { depthBufferBits = 32, msaaSamples = asset != null ? asset.msaaSampleCount : 1 };
+            var g = new RenderGraph();
+            var rd = fd.Get<UniversalResourceData>();
+            var desc = cd.cameraTargetDescriptor;
+            rd.cameraColor = rd.activeColorTexture = g.CreateTexture(new TextureDesc(desc) { name = "_CameraColor" });
+            rd.cameraDepthTexture = g.CreateTexture(new TextureDesc(desc.width, desc.height) { colorFormat = GraphicsFormat.R32_SFloat, format = GraphicsFormat.R32_SFloat, name = "_CameraDepthTexture" });
+            rd.motionVectorColor = g.CreateTexture(new TextureDesc(desc.width, desc.height) { colorFormat = GraphicsFormat.R16G16_SFloat, format = GraphicsFormat.R16G16_SFloat, name = "_MotionVectorTexture" });
+            var rendering = new RenderingData();
+            if (asset != null)
+                foreach (var data in asset.m_RendererDataList)
+                    foreach (var f in data.rendererFeatures)
+                        if (f.isActive) f.AddRenderPasses(this, ref rendering);
+            foreach (var p in Queued.OrderBy(p => p.renderPassEvent).ToList()) p.RecordRenderGraph(g, fd);
+            g.Execute();
+            return g;
+        }
     }
 
     public class UniversalRenderer : ScriptableRenderer
@@ -113,19 +159,19 @@ namespace UnityEngine.Rendering.Universal
         public bool isHdrEnabled { get; set; } = true;
         public float renderScale { get; set; } = 1f;
         public bool resolveFinalTarget { get; set; } = true;
-        public UpscalingFilterSelection upscalingFilter { get; set; }
-        public bool IsSTPEnabled() => upscalingFilter == UpscalingFilterSelection.STP;
-        public bool IsTemporalAAEnabled() => antialiasing == AntialiasingMode.TemporalAntiAliasing;
+        /// <summary>The filter URP resolved for this frame; internal in URP.</summary>
+        internal UpscalingFilterSelection upscalingFilter;
+        internal bool IsSTPEnabled() => upscalingFilter == UpscalingFilterSelection.STP;
     }
 
     public class UniversalResourceData
     {
         public TextureHandle cameraColor { get; set; }
-        public TextureHandle activeColorTexture { get; set; }
-        public TextureHandle cameraDepthTexture { get; set; }
-        public TextureHandle cameraOpaqueTexture { get; set; }
-        public TextureHandle motionVectorColor { get; set; }
-        public bool isActiveTargetBackBuffer { get; set; }
+        public TextureHandle activeColorTexture { get; internal set; }
+        public TextureHandle cameraDepthTexture { get; internal set; }
+        public TextureHandle cameraOpaqueTexture { get; internal set; }
+        public TextureHandle motionVectorColor { get; internal set; }
+        public bool isActiveTargetBackBuffer { get; internal set; }
     }
 
     public class UniversalRenderingData { public CullingResults cullResults { get; set; } }

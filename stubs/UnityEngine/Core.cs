@@ -42,9 +42,10 @@ namespace UnityEngine
         {
             if (ReferenceEquals(o, null)) return;
             o.destroyed = true;
-            lock (Live) Live.Remove(o);
-            if (o is GameObject g) { foreach (var c in g.components.ToArray()) Destroy(c); foreach (var ch in g.transform.children.ToArray()) Destroy(ch.gameObject); }
-            else if (o is Component c && !(o is Transform)) c.gameObject.components.Remove(c);
+            // Destroyed objects compare equal, so they are taken out by reference.
+            lock (Live) Live.RemoveAll(x => ReferenceEquals(x, o));
+            if (o is GameObject g) { foreach (var c in g.components.ToArray()) Destroy(c); foreach (var ch in g.transform.children.ToArray()) Destroy(ch.gameObject); g.transform.SetParent(null); }
+            else if (o is Component c && !(o is Transform)) c.gameObject.components.RemoveAll(x => ReferenceEquals(x, c));
         }
         public static void DestroyImmediate(Object o) => Destroy(o);
         public static void DontDestroyOnLoad(Object o) { }
@@ -75,11 +76,19 @@ namespace UnityEngine
             foreach (var ch in g.transform.children) CloneTree(ch.gameObject, map).transform.SetParent(copy.transform, false);
             return copy;
         }
+        /// <summary>References into the copied tree point at the copies; lists and arrays are the
+        /// copy's own, and listeners added at run time are not copied.</summary>
         static void Remap(Component c, Dictionary<Object, Object> map)
         {
             for (var t = c.GetType(); t != null && t != typeof(Component); t = t.BaseType)
                 foreach (var f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
-                    if (f.GetValue(c) is Object o && map.TryGetValue(o, out var m)) f.SetValue(c, m);
+                {
+                    var v = f.GetValue(c);
+                    if (v is Object o && map.TryGetValue(o, out var m)) f.SetValue(c, m);
+                    else if (v is Array a) f.SetValue(c, a.Clone());
+                    else if (v is System.Collections.IList && v.GetType().IsGenericType) f.SetValue(c, Activator.CreateInstance(v.GetType(), v));
+                    else if (v is Delegate) f.SetValue(c, null);
+                }
         }
         void Register() { destroyed = false; id = ++nextId; lock (Live) Live.Add(this); }
 
