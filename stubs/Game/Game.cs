@@ -9,7 +9,7 @@ using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
 
-public enum MatchState { None, HoleFlyover, Teeoff, Playing, Summary }
+public enum MatchState { None = 0, HoleFlyover = 1, Summary = 4 }
 public enum CameraModuleType { _None_, Pure, ThirdPerson, FirstPerson, Photo, Overview, Orbit }
 
 public class SingletonBehaviour<T> : MonoBehaviour where T : MonoBehaviour
@@ -49,8 +49,6 @@ public static class CourseManager
     public static double TeeoffEndTimestamp { get; set; }
     /// <summary>The game moves to another hole.</summary>
     public static void SetHole(int globalIndex) { CurrentHoleGlobalIndex = globalIndex; CurrentHoleGlobalIndexChanged?.Invoke(); }
-    /// <summary>The match changes state.</summary>
-    public static void SetMatchState(MatchState s) { var was = MatchState; MatchState = s; MatchStateChanged?.Invoke(was, s); }
 }
 
 public static class GameManager
@@ -125,8 +123,6 @@ public class SsprPlaneObject : MonoBehaviour { }
 public class PlayerMovement : MonoBehaviour
 {
     public static event Action LocalPlayerTeleportedToRespawnPosition;
-    /// <summary>The local player is put back at a respawn point.</summary>
-    public static void Respawn() => LocalPlayerTeleportedToRespawnPosition?.Invoke();
     public bool IsVisible { get; set; } = true;
 }
 
@@ -255,9 +251,9 @@ public class SettingsMenu : MonoBehaviour
 
 // Players ------------------------------------------------------------------------------------
 
-public enum PlayerMatchResolution { None, Submitted, Won }
+public enum PlayerMatchResolution { None, Submitted }
 public enum GameMode { Stroke, Match }
-public enum OutOfBoundsHazard { None, Water, Lava, Void }
+public enum OutOfBoundsHazard { None, Water }
 
 public struct ActiveGolfCartSeat
 {
@@ -282,7 +278,6 @@ public class PlayerCosmeticsSwitcher : MonoBehaviour
     int renderFeatureFlags;
     public Renderer bodyRenderer;
     public Renderer shoesRenderer;
-    public void SetRenderFeatureFlags(int f) => renderFeatureFlags = f;
     public void UpdateVisibilityAndActiveRenderFeatures() { }
 }
 

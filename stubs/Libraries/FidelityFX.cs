@@ -36,10 +36,7 @@ namespace FidelityFX.FSR3
     {
         [Flags]
         public enum InitializationFlags
-        {
-            EnableHighDynamicRange = 1 << 0, EnableDisplayResolutionMotionVectors = 1 << 1, EnableMotionVectorsJitterCancellation = 1 << 2,
-            EnableDepthInverted = 1 << 3, EnableDepthInfinite = 1 << 4, EnableAutoExposure = 1 << 5, EnableDynamicResolution = 1 << 6
-        }
+        { EnableHighDynamicRange = 1 << 0, EnableMotionVectorsJitterCancellation = 1 << 2, EnableDepthInverted = 1 << 3, EnableAutoExposure = 1 << 5 }
 
         public class DispatchDescription
         {

@@ -7,10 +7,10 @@ using UnityEngine.Rendering.Universal;
 
 namespace HTraceAO.Rendering.Shared.Globals
 {
-    public enum AmbientOcclusionMode { Ssao, Gtao, Rtao }
-    public enum URPInjectionPoint { BeforeOpaque, AfterAmbientOcclusion, AfterOpaque }
+    public enum AmbientOcclusionMode { Gtao = 1 }
+    public enum URPInjectionPoint { AfterAmbientOcclusion = 1, AfterOpaque = 2 }
     public enum GTAOResolutionMode { Full, Half, Quarter }
-    public enum GTAODenoisingMode { No, Spatial, Temporal }
+    public enum GTAODenoisingMode { No, Spatial }
 }
 
 namespace HTraceAO.Rendering.URP.Infrastructure

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 namespace Unity.Collections
 {
-    public enum Allocator { Invalid, None, Temp, TempJob, Persistent }
+    public enum Allocator { None = 1 }
 
     public struct NativeArray<T> : IDisposable where T : struct
     {

@@ -7,12 +7,11 @@ using UnityEngine.Experimental.Rendering;
 
 namespace UnityEngine.Rendering.RenderGraphModule
 {
-    [Flags] public enum AccessFlags { None = 0, Read = 1, Write = 2, Discard = 4, WriteAll = 6, ReadWrite = 3 }
+    [Flags] public enum AccessFlags { None = 0, Read = 1, Write = 2, WriteAll = 6, ReadWrite = 3 }
 
     public struct TextureHandle
     {
         internal int id;
-        public static TextureHandle nullHandle => default;
         public bool IsValid() => id != 0;
         public static implicit operator RTHandle(TextureHandle h) => null;
         public static implicit operator Texture(TextureHandle h) => null;
@@ -22,8 +21,8 @@ namespace UnityEngine.Rendering.RenderGraphModule
 
     public struct TextureDesc
     {
-        public int width, height, slices, msaaSamples2;
-        public GraphicsFormat colorFormat, format, depthBufferBits2;
+        public int width, height, slices;
+        public GraphicsFormat colorFormat, format;
         public string name;
         public FilterMode filterMode;
         public TextureWrapMode wrapMode;
@@ -35,7 +34,7 @@ namespace UnityEngine.Rendering.RenderGraphModule
         public TextureDesc(RenderTextureDescriptor d) : this(d.width, d.height) { colorFormat = format = d.graphicsFormat; msaaSamples = (MSAASamples)Math.Max(1, d.msaaSamples); }
         public Vector2Int CalculateFinalDimensions() => new Vector2Int(width, height);
     }
-    public enum MSAASamples { None = 1, MSAA2x = 2, MSAA4x = 4, MSAA8x = 8 }
+    public enum MSAASamples { None = 1 }
 
     public delegate void BaseRenderFunc<PassData, ContextType>(PassData data, ContextType context) where PassData : class, new();
 

@@ -11,23 +11,18 @@ using UnityEngine.Experimental.Rendering;
 namespace UnityEngine.Experimental.Rendering
 {
     public enum GraphicsFormat
-    {
-        None = 0, R8_SRGB = 1, R8G8B8_SRGB = 29, R8G8B8A8_SRGB = 8, R8_UNorm = 5, R8G8B8_UNorm = 30, R8G8B8A8_UNorm = 4,
-        R16_SFloat = 45, R16G16_SFloat = 46, R16G16B16A16_SFloat = 48, R32_SFloat = 49, R32G32_SFloat = 50,
-        R32G32B32A32_SFloat = 52, R32_UInt = 53, B10G11R11_UFloatPack32 = 74, D32_SFloat = 94, D24_UNorm_S8_UInt = 92, D32_SFloat_S8_UInt = 95
-    }
+    { None = 0, R8G8B8_SRGB = 29, R8G8B8A8_SRGB = 8, R8_UNorm = 5, R8G8B8_UNorm = 30, R8G8B8A8_UNorm = 4, R16_SFloat = 45, R16G16_SFloat = 46, R16G16B16A16_SFloat = 48, R32_SFloat = 49, R32G32B32A32_SFloat = 52, R32_UInt = 53, B10G11R11_UFloatPack32 = 74, D32_SFloat = 94, D32_SFloat_S8_UInt = 95 }
     public enum GraphicsFormatUsage { None = 0, Sample = 1, Linear = 2, Render = 16, Blend = 32, LoadStore = 64 }
 }
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {
         public string name { get; set; }
         public string path { get; set; }
-        public bool isLoaded { get; set; }
     }
 
     public static class SceneManager
@@ -36,26 +31,18 @@ namespace UnityEngine.SceneManagement
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static int sceneCount => loaded.Count;
         public static Scene GetSceneAt(int i) => loaded[i];
-        /// <summary>Host side: the game loads a scene and Unity raises sceneLoaded.</summary>
-        public static void Load(string path, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            if (mode == LoadSceneMode.Single) loaded.Clear();
-            var s = new Scene { name = System.IO.Path.GetFileNameWithoutExtension(path), path = path, isLoaded = true };
-            loaded.Add(s);
-            sceneLoaded?.Invoke(s, mode);
-        }
     }
 }
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
-    public enum LightProbeUsage { Off, BlendProbes, UseProxyVolume, CustomProvided }
-    public enum ReflectionProbeUsage { Off, BlendProbes, BlendProbesAndSkybox, Simple }
+    public enum ShadowCastingMode { Off, On }
+    public enum LightProbeUsage { Off }
+    public enum ReflectionProbeUsage { Off }
     public enum ShaderPropertyType { Color, Vector, Float, Range, Texture, Int }
-    public enum GraphicsDeviceType { Direct3D11 = 2, Vulkan = 21, Direct3D12 = 18, Metal = 16, OpenGLCore = 17 }
-    public enum TextureDimension { Unknown = -1, None, Any, Tex2D, Tex3D, Cube, Tex2DArray, CubeArray }
-    [Flags] public enum SortingCriteria { None = 0, SortingLayer = 1, RenderQueue = 2, BackToFront = 4, QuantizedFrontToBack = 8, OptimizeStateChanges = 16, CanvasOrder = 32, RendererPriority = 64, CommonOpaque = 59, CommonTransparent = 23 }
+    public enum GraphicsDeviceType { Direct3D11 = 2 }
+    public enum TextureDimension { Unknown = -1, None, Any, Tex2D }
+    [Flags] public enum SortingCriteria { None = 0, CommonOpaque = 59 }
 
     public struct ShaderTagId { public string name; public ShaderTagId(string n) { name = n; } }
 
@@ -83,7 +70,6 @@ namespace UnityEngine.Rendering
             for (int i = 0; i < 3; i++) for (int k = 0; k < 9; k++) r[i, k] = a[i, k] * s;
             return r;
         }
-        public void AddAmbientLight(Color col) { this[0, 0] += col.r; this[1, 0] += col.g; this[2, 0] += col.b; }
     }
 
     public abstract class RenderPipelineAsset : ScriptableObject { }
@@ -135,7 +121,6 @@ namespace UnityEngine.Rendering
         internal static AsyncGPUReadbackRequest Of(int w, int h, int bytesPerPixel) =>
             new AsyncGPUReadbackRequest { width = w, height = h, data = new byte[w * h * bytesPerPixel], done = true };
         public void Update() { }
-        public void WaitForCompletion() { }
         public NativeArray<T> GetData<T>(int layer = 0) where T : struct => new NativeArray<T>(data);
     }
 
@@ -161,9 +146,6 @@ namespace UnityEngine.Rendering
         public void SetGlobalTexture(int id, RTHandle t) { }
         public void DispatchCompute(ComputeShader cs, int kernel, int x, int y, int z) { }
         public void SetComputeTextureParam(ComputeShader cs, int kernel, int id, RenderTargetIdentifier t) { }
-        public void SetComputeVectorParam(ComputeShader cs, int id, Vector4 v) { }
-        public void SetComputeFloatParam(ComputeShader cs, int id, float v) { }
-        public void SetComputeIntParam(ComputeShader cs, int id, int v) { }
         public void DrawRendererList(RendererList l) { }
         public void DrawRenderer(Renderer r, Material m, int sub = 0, int pass = -1) { }
         public void Blit(RenderTargetIdentifier a, RenderTargetIdentifier b) { }

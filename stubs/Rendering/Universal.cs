@@ -13,16 +13,11 @@ namespace UnityEngine.Rendering.Universal
     public enum AntialiasingMode { None, FastApproximateAntialiasing, SubpixelMorphologicalAntiAliasing, TemporalAntiAliasing }
     public enum AntialiasingQuality { Low, Medium, High }
     public enum UpscalingFilterSelection { Auto, Linear, Point, FSR, STP }
-    public enum CameraRenderType { Base, Overlay }
-    public enum ShadowResolution { _256 = 256, _512 = 512, _1024 = 1024, _2048 = 2048, _4096 = 4096, _8192 = 8192 }
-    public enum DepthOfFieldMode { Off, Gaussian, Bokeh }
+    public enum CameraRenderType { Base }
+    public enum DepthOfFieldMode { Off = 0, Bokeh = 2 }
     [Flags] public enum ScriptableRenderPassInput { None = 0, Depth = 1, Normal = 2, Color = 4, Motion = 8 }
     public enum RenderPassEvent
-    {
-        BeforeRendering = 0, BeforeRenderingShadows = 50, BeforeRenderingPrePasses = 150, BeforeRenderingOpaques = 250,
-        AfterRenderingOpaques = 300, BeforeRenderingSkybox = 350, AfterRenderingSkybox = 400, BeforeRenderingTransparents = 450,
-        AfterRenderingTransparents = 500, BeforeRenderingPostProcessing = 550, AfterRenderingPostProcessing = 600, AfterRendering = 1000
-    }
+    { AfterRenderingOpaques = 300, BeforeRenderingTransparents = 450, AfterRenderingTransparents = 500, BeforeRenderingPostProcessing = 550, AfterRenderingPostProcessing = 600, AfterRendering = 1000 }
 
     public class UniversalRenderPipelineAsset : RenderPipelineAsset
     {
@@ -72,7 +67,6 @@ namespace UnityEngine.Rendering.Universal
     {
         public RenderPassEvent renderPassEvent { get; set; }
         public ScriptableRenderPassInput input { get; private set; }
-        public bool requiresIntermediateTexture { get; set; }
         public void ConfigureInput(ScriptableRenderPassInput i) => input = i;
         public virtual void RecordRenderGraph(RenderGraph renderGraph, ContextContainer frameData) { }
     }
@@ -145,7 +139,6 @@ namespace UnityEngine.Rendering.Universal
         public class SingleCameraRequest : IRenderRequest
         {
             public RenderTexture destination { get; set; }
-            public int mipLevel { get; set; }
             public void Render(Camera cam) { if (destination) destination.Create(); }
         }
     }
@@ -198,7 +191,6 @@ namespace UnityEngine.Rendering.Universal
         public FloatParameter postExposure { get; } = new FloatParameter(0f);
         public ClampedFloatParameter contrast { get; } = new ClampedFloatParameter(0f, -100f, 100f);
         public ClampedFloatParameter saturation { get; } = new ClampedFloatParameter(0f, -100f, 100f);
-        public ColorParameter colorFilter { get; } = new ColorParameter(Color.white);
     }
     public class WhiteBalance : VolumeComponent
     {

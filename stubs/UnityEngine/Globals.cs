@@ -91,17 +91,11 @@ namespace UnityEngine
         public static void LogWarning(object m) => Console.WriteLine(m);
     }
 
-    public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8, Used = 12 }
+    public enum EventType { KeyDown = 4, Repaint = 7, Used = 12 }
 
     public enum KeyCode
-    {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Pause = 19, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127, UpArrow = 273, DownArrow, RightArrow, LeftArrow, Insert, Home, End, PageUp, PageDown,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12, F13, F14, F15,
-        RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt
-    }
+    { None = 0, Return = 13, Pause = 19, Space = 32, Alpha1 = 49, A = 97, B, C, E = 101, F, G, H, L = 108, N = 110, P = 112, R = 114, T = 116, W = 119, X, Y, Z,
+        Delete = 127, Insert = 277, Home, End, PageUp, PageDown, F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12 }
 
     public class Event
     {

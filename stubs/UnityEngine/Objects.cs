@@ -9,17 +9,17 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum LightType { Spot, Directional, Point, Rectangle, Disc }
-    public enum LightShadows { None, Hard, Soft }
+    public enum LightType { Directional = 1, Point = 2 }
+    public enum LightShadows { None = 0, Soft = 2 }
     public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, R16 = 9, DXT1 = 10, DXT5 = 12, RHalf = 15, RGHalf = 16, RGBAHalf = 17, RFloat = 18, RGFloat = 19, RGBAFloat = 20, R8 = 63 }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, RFloat = 14, RGHalf = 13, RHalf = 15, R8 = 16 }
+    public enum TextureWrapMode { Repeat, Clamp }
+    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5, RHalf = 15, RGHalf = 16, RGBAHalf = 17, R8 = 63 }
+    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, RGHalf = 13, RHalf = 15, R8 = 16 }
     public enum RenderTextureReadWrite { Default, Linear, sRGB }
-    public enum RenderTextureSubElement { Color, Depth, Stencil, Default }
+    public enum RenderTextureSubElement { Color = 0, Depth = 1, Default = 3 }
     public enum AnisotropicFiltering { Disable, Enable, ForceEnable }
     public enum FogMode { Linear = 1, Exponential, ExponentialSquared }
-    public enum ColorSpace { Uninitialized = -1, Gamma, Linear }
+    public enum ColorSpace { Linear }
     public enum CopyTextureSupport { None = 0, Basic = 1, Copy3D = 2, DifferentTypes = 4, TextureToRT = 8, RTToTexture = 16 }
 
     public class Camera : Behaviour
@@ -34,7 +34,6 @@ namespace UnityEngine
         public int pixelWidth { get; set; } = 1920;
         public int pixelHeight { get; set; } = 1080;
         public bool allowDynamicResolution { get; set; }
-        public RenderTexture targetTexture { get; set; }
         public int cullingMask { get; set; } = -1;
         public Matrix4x4 projectionMatrix { get; set; } = Matrix4x4.identity;
         public void ResetProjectionMatrix() => projectionMatrix = Matrix4x4.identity;
@@ -53,12 +52,10 @@ namespace UnityEngine
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
         public LightShadows shadows { get; set; }
-        public float shadowStrength { get; set; } = 1f;
-        public float bounceIntensity { get; set; } = 1f;
         public int cullingMask { get; set; } = -1;
         public LightRenderMode renderMode { get; set; }
     }
-    public enum LightRenderMode { Auto, ForcePixel, ForceVertex }
+    public enum LightRenderMode { Auto }
 
     public struct Bounds
     {
@@ -127,7 +124,6 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; }
-        public bool isEmitting => isPlaying;
         public void Play() => isPlaying = true;
         public void Stop() => isPlaying = false;
         /// <summary>Unity hands out module structs that write through to the system; here they are the stores themselves.</summary>
@@ -141,11 +137,10 @@ namespace UnityEngine
 
     public class LODGroup : Component
     {
-        public int lodCount { get; set; } = 1;
         public bool enabled { get; set; } = true;
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode {  }
 
     public class Canvas : Behaviour
     {
@@ -184,17 +179,12 @@ namespace UnityEngine
         public int GetPropertyCount() => props.Count;
         public string GetPropertyName(int i) => props[i].name;
         public ShaderPropertyType GetPropertyType(int i) => props[i].type;
-        public int FindPropertyIndex(string n) => props.FindIndex(p => p.name == n);
         public static void SetGlobalTexture(int id, Texture t) => globals[id] = t;
         public static void SetGlobalTexture(string n, Texture t) => globals[PropertyToID(n)] = t;
         public static void SetGlobalVector(int id, Vector4 v) => globals[id] = v;
         public static void SetGlobalVector(string n, Vector4 v) => globals[PropertyToID(n)] = v;
         public static void SetGlobalFloat(int id, float v) => globals[id] = v;
         public static void SetGlobalFloat(string n, float v) => globals[PropertyToID(n)] = v;
-        public static float GetGlobalFloat(string n) => globals.TryGetValue(PropertyToID(n), out var v) && v is float f ? f : 0f;
-        public static Vector4 GetGlobalVector(string n) => globals.TryGetValue(PropertyToID(n), out var v) && v is Vector4 f ? f : Vector4.zero;
-        public static Texture GetGlobalTexture(string n) => globals.TryGetValue(PropertyToID(n), out var v) ? v as Texture : null;
-        public static void SetGlobalFloatArray(string n, float[] v) => globals[PropertyToID(n)] = (float[])v.Clone();
         public static float[] GetGlobalFloatArray(string n) => globals.TryGetValue(PropertyToID(n), out var v) ? (float[])((float[])v).Clone() : null;
     }
 
@@ -217,15 +207,12 @@ namespace UnityEngine
         public Texture GetTexture(string n) => GetTexture(Id(n));
         public void SetFloat(int id, float v) => values[id] = v;
         public void SetFloat(string n, float v) => SetFloat(Id(n), v);
-        public void SetInt(string n, int v) => SetFloat(n, v);
-        public void SetInteger(int id, int v) => SetFloat(id, v);
         public void SetColor(int id, Color v) => values[id] = v;
         public void SetColor(string n, Color v) => SetColor(Id(n), v);
         public void SetVector(int id, Vector4 v) => values[id] = v;
         public void SetVector(string n, Vector4 v) => SetVector(Id(n), v);
         public void SetTexture(int id, Texture v) => values[id] = v;
         public void SetTexture(string n, Texture v) => SetTexture(Id(n), v);
-        public void SetFloatArray(string n, float[] v) => values[Id(n)] = (float[])v.Clone();
     }
 
     public class Material : PropertyStore
@@ -250,14 +237,12 @@ namespace UnityEngine
         public Rendering.LocalKeyword[] enabledKeywords => keywords.Select(k => new Rendering.LocalKeyword(k)).ToArray();
         public string GetPassName(int p) => shader.FindPassTagValue(p, default).name;
         public int GetInteger(string n) => GetInt(n);
-        public void CopyPropertiesFromMaterial(Material m) { foreach (var p in m.values) values[p.Key] = p.Value; }
     }
 
     public struct RenderParams { public Material material; public MaterialPropertyBlock matProps; }
 
     public sealed class MaterialPropertyBlock : PropertyStore
     {
-        public bool isEmpty => values.Count == 0;
         public void Clear() => values.Clear();
         internal MaterialPropertyBlock Copy() { var b = new MaterialPropertyBlock(); b.CopyFrom(this); return b; }
         internal void CopyFrom(MaterialPropertyBlock o) { foreach (var p in o.values) values[p.Key] = p.Value; }
@@ -265,7 +250,6 @@ namespace UnityEngine
 
     public class Texture : Object
     {
-        public static int masterTextureLimit { get; set; }
         public static AnisotropicFiltering anisotropicFiltering { get; set; }
         public static int minAniso { get; private set; } = 1;
         public static int maxAniso { get; private set; } = 16;
@@ -274,7 +258,6 @@ namespace UnityEngine
         public virtual int height { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; } = 1;
         public int mipmapCount { get; set; } = 1;
         public GraphicsFormat graphicsFormat { get; set; }
     }
@@ -292,11 +275,8 @@ namespace UnityEngine
         public static Texture2D whiteTexture { get; } = new Texture2D(4, 4) { name = "UnityWhite" };
         public void SetPixels(Color[] c) => pixels = (Color[])c.Clone();
         public Color[] GetPixels() => (Color[])pixels.Clone();
-        public void SetPixel(int x, int y, Color c) => pixels[y * width + x] = c;
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
         public void LoadRawTextureData(byte[] d) => raw = (byte[])d.Clone();
         public void LoadRawTextureData<T>(Unity.Collections.NativeArray<T> d) where T : struct { }
-        public byte[] GetRawTextureData() => raw;
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
     }
 
@@ -345,17 +325,7 @@ namespace UnityEngine
     public class ComputeShader : Object
     {
         public int FindKernel(string n) => 0;
-        public bool HasKernel(string n) => true;
         public bool IsSupported(int kernel) => true;
-    }
-
-    public sealed class ComputeBuffer : IDisposable
-    {
-        public int count { get; }
-        public int stride { get; }
-        public ComputeBuffer(int count, int stride) { this.count = count; this.stride = stride; }
-        public void Release() { }
-        public void Dispose() { }
     }
 
     public class TerrainData : Object
@@ -376,11 +346,7 @@ namespace UnityEngine
         public static Terrain[] activeTerrains => FindObjectsByType<Terrain>(FindObjectsSortMode.None);
         public TerrainData terrainData { get; set; }
         public Material materialTemplate { get; set; }
-        public float detailObjectDistance { get; set; } = 80f;
         public float detailObjectDensity { get; set; } = 1f;
-        public float basemapDistance { get; set; } = 1000f;
-        public float heightmapPixelError { get; set; } = 5f;
-        public float treeDistance { get; set; } = 5000f;
     }
 
     public class AsyncOperation
@@ -470,7 +436,6 @@ namespace UnityEngine
                 return ms.ToArray();
             }
         }
-        public static byte[] EncodeToPNG(this Texture2D t) => EncodeArrayToPNG(t.GetRawTextureData() ?? new byte[t.width * t.height * 4], GraphicsFormat.R8G8B8A8_UNorm, (uint)t.width, (uint)t.height);
 
         static void BigEndian(byte[] b, int at, uint v) { b[at] = (byte)(v >> 24); b[at + 1] = (byte)(v >> 16); b[at + 2] = (byte)(v >> 8); b[at + 3] = (byte)v; }
         static void Chunk(System.IO.Stream s, string type, byte[] data)
