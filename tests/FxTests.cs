@@ -17,8 +17,10 @@ public class FxTests
         var queued = GameManager.Camera.GetUniversalAdditionalCameraData().scriptableRenderer.Queued;
         Assert.True(h.FramesUntil(() => h.Log.Contains("shader bundle loaded: 3 shader(s)")));
         h.Frames(2);
-        RenderPipelineManager.RenderCamera(GameManager.Camera);
+        var graph = RenderPipelineManager.RenderCamera(GameManager.Camera);
         Assert.Equal(3, queued.OfType<FxPass>().Count());
+        Assert.Contains(h.Log, l => l == "B1 outlines: depth texture 2880x1620, camera target 2880x1620, screen 1920x1080");
+        Assert.Contains(graph.Passes, p => p.Name == "SBG Outlines" && p.Ran);
 
         h.Press(KeyCode.F4);
         RenderPipelineManager.RenderCamera(GameManager.Camera);
@@ -93,5 +95,22 @@ public class PhotoTests
         Assert.Equal(CameraModuleType.Pure, CameraModuleController.CurrentModuleType);
         Object.Destroy(range);
         h.Call("OnDestroy");
+    }
+}
+
+public class HudTests
+{
+    [Fact]
+    public void APanelScaleFromTheConfigReachesThePanelAndToggleGivesTheGamesSizeBack()
+    {
+        var board = new GameObject("Scoreboard").AddComponent<Scoreboard>();
+        var h = new Host(config => File.WriteAllText(Path.Combine(config, "com.galverel.sbgvisuals.cfg"), "[08 HUD]\nScoreboardScale = 0.5\n"));
+        h.Frames(2);
+        Assert.Equal(new Vector3(0.5f, 0.5f, 0.5f), board.transform.localScale);
+
+        h.Press(KeyCode.F4);
+        Assert.Equal(Vector3.one, board.transform.localScale);
+        h.Call("OnDestroy");
+        Object.Destroy(board.gameObject);
     }
 }

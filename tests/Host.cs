@@ -37,8 +37,13 @@ sealed class Host
         GraphicsSettings.defaultRenderPipeline = Asset;
         foreach (var f in Rt.Features) f.ForceRestore();   // a fresh process holds nothing of an earlier test's plug-in
         Rt.Features.Clear();
-        typeof(GrassRings).GetField("down", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        ((System.Collections.IList)typeof(FxHost).GetField("fx", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+        foreach (var (type, field) in new[] { (typeof(GrassRings), "down"), (typeof(Fsr3Run), "gateDone") })
+            type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        foreach (var (type, field) in new[] { (typeof(FxHost), "fx"), (typeof(FxHost), "shaders"), (typeof(FxHost), "computes"), (typeof(Fsr3Run), "said") })
+        {
+            var held = type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            held.GetType().GetMethod("Clear").Invoke(held, null);
+        }
         Rt.On = true;
         GameManager.SetGameCamera(new GameObject("Main Camera").AddComponent<Camera>());
         beforeStart?.Invoke(BepInEx.Paths.ConfigPath);

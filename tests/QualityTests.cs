@@ -65,6 +65,41 @@ public class QualityTests
 
 public class Fsr3Tests
 {
+    static Host Start(string quality) => new Host(config =>
+    {
+        System.IO.File.WriteAllBytes(System.IO.Path.Combine(config, "..", "plugins", "sbgvisuals.bundle"), new byte[0]);
+        System.IO.File.WriteAllText(System.IO.Path.Combine(config, "com.galverel.sbgvisuals.cfg"), "[01 Quality]\n" + quality);
+    });
+
+    [Fact]
+    public void Fsr3CreatesItsContextAndDispatchesEachFrameWithItsDebugLog()
+    {
+        AssetBundle.Placeholders["sbgvisuals.bundle"] = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(Fsr3Rules.ShaderNames, n => (Object)new ComputeShader { name = n }));
+        var h = Start("Upscaler = FSR3\nRenderScale = 0.67\nFsr3DebugLog = true\n");
+        Assert.True(h.FramesUntil(() => Fsr3Run.Context != null));
+        Assert.Contains(h.Log, l => l.StartsWith("SBGVisuals fsr3: context created: render 1286x723 display 1920x1080"));
+        h.Frames(2);
+        float frame = Fsr3Run.Context.DebugLastConstants.frameIndex;
+        h.Frames(10);
+        Assert.Equal(frame + 10, Fsr3Run.Context.DebugLastConstants.frameIndex);
+        Assert.True(h.FramesUntil(() => h.Log.Exists(l => l.StartsWith("SBGVisuals fsr3dbg: history accumulation (R8 Accumulation texture") && l.Contains(" 1920x1080 "))));
+        Assert.Equal(UpscalingFilterSelection.Linear, h.Asset.upscalingFilter);
+
+        h.Press(KeyCode.F4);
+        Assert.Equal(UpscalingFilterSelection.Auto, h.Asset.upscalingFilter);
+        h.Call("OnDestroy");
+    }
+
+    [Fact]
+    public void TheMotionViewProbeReadsBackTheMotionAtItsSize()
+    {
+        var h = Start("Fsr3Probe = true\nFsr3ProbeMode = MotionView\nRenderScale = 1\n");
+        Assert.True(h.FramesUntil(() => h.Log.Exists(l => l.StartsWith("SBGVisuals fsr3probe: motion frame"))));
+        Assert.Contains(h.Log, l => l.Contains("| copy 960x540 of render 1920x1080 |"));
+        Assert.DoesNotContain(h.Log, l => l.Contains("unexpected size"));
+        h.Call("OnDestroy");
+    }
+
     [Fact]
     public void Fsr3IsRefusedWithTheNamesOfTheComputeShadersTheBundleLacks()
     {

@@ -1,7 +1,10 @@
-// Stand-in for AMD FidelityFX FSR3 for Unity (FidelityFX, FidelityFX.FSR3): a context that takes
-// dispatches and keeps its last constants and frame index; it computes no upscaled image.
+// Stand-in for AMD FidelityFX FSR3 for Unity (FidelityFX, FidelityFX.FSR3): a context that creates
+// its internal textures at the sizes it is given, takes dispatches and keeps its last constants and
+// frame index; it computes no upscaled image.
 using System;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.Experimental.Rendering;
 using UnityEngine.Rendering;
 
 namespace FidelityFX
@@ -63,7 +66,17 @@ namespace FidelityFX.FSR3
     {
         readonly Vector2Int display, maxRender;
         Fsr3Upscaler.UpscalerConstants k;
-        public Fsr3UpscalerContext(Vector2Int display, Vector2Int maxRender) { this.display = display; this.maxRender = maxRender; }
+        public Fsr3UpscalerContext(Vector2Int display, Vector2Int maxRender)
+        {
+            this.display = display; this.maxRender = maxRender;
+            var r = DebugResources;
+            for (int i = 0; i < 2; i++)
+            {
+                r.Accumulation[i] = new RenderTexture(display.x, display.y, 0, GraphicsFormat.R8_UNorm) { name = "FSR3_Accumulation" + i };
+                r.Luma[i] = new RenderTexture(maxRender.x, maxRender.y, 0, GraphicsFormat.R16_SFloat) { name = "FSR3_Luma" + i };
+            }
+            r.DilatedVelocity = new RenderTexture(maxRender.x, maxRender.y, 0, GraphicsFormat.R16G16_SFloat) { name = "FSR3_DilatedVelocity" };
+        }
         public Fsr3Upscaler.UpscalerConstants DebugLastConstants => k;
         public int DebugLastFrameIndex { get; private set; }
         public bool DebugLastResetAccumulation { get; private set; }
@@ -83,6 +96,10 @@ namespace FidelityFX.FSR3
             DebugLastFrameIndex = (DebugLastFrameIndex + 1) & 1;
         }
 
-        public void Destroy() { }
+        public void Destroy()
+        {
+            var r = DebugResources;
+            foreach (var t in r.Accumulation.Concat(r.Luma).Append(r.DilatedVelocity)) if (t) UnityEngine.Object.Destroy(t);
+        }
     }
 }

@@ -126,7 +126,20 @@ namespace UnityEngine.Rendering
 
     public static class AsyncGPUReadback
     {
-        static int Bpp(GraphicsFormat f) => f == GraphicsFormat.R16G16B16A16_SFloat ? 8 : f == GraphicsFormat.R32G32B32A32_SFloat ? 16 : 4;
+        // Bytes a pixel of the format asked for.
+        static int Bpp(GraphicsFormat f)
+        {
+            switch (f)
+            {
+                case GraphicsFormat.R8_UNorm: return 1;
+                case GraphicsFormat.R16_SFloat: return 2;
+                case GraphicsFormat.R8G8B8_UNorm: case GraphicsFormat.R8G8B8_SRGB: return 3;
+                case GraphicsFormat.R16G16B16A16_SFloat: return 8;
+                case GraphicsFormat.R32G32B32A32_SFloat: return 16;
+                default: return 4;
+            }
+        }
+        static int Bpp(TextureFormat f) => f == TextureFormat.R8 ? 1 : f == TextureFormat.RHalf ? 2 : f == TextureFormat.RGBAHalf ? 8 : 4;
         public static AsyncGPUReadbackRequest Request(Texture src, int mip = 0, Action<AsyncGPUReadbackRequest> callback = null)
             => Request(src, mip, GraphicsFormat.R8G8B8A8_UNorm, callback);
         public static AsyncGPUReadbackRequest Request(Texture src, int mip, GraphicsFormat f, Action<AsyncGPUReadbackRequest> callback = null)
@@ -136,7 +149,11 @@ namespace UnityEngine.Rendering
             return r;
         }
         public static AsyncGPUReadbackRequest Request(Texture src, int mip, TextureFormat f, Action<AsyncGPUReadbackRequest> callback = null)
-            => Request(src, mip, GraphicsFormat.R8G8B8A8_UNorm, callback);
+        {
+            var r = AsyncGPUReadbackRequest.Of(src.width, src.height, Bpp(f));
+            callback?.Invoke(r);
+            return r;
+        }
     }
 
     public class CommandBuffer

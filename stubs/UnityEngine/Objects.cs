@@ -26,7 +26,11 @@ namespace UnityEngine
     {
         public static Camera main { get; set; }
         public float fieldOfView { get; set; } = 60f;
-        public Matrix4x4 nonJitteredProjectionMatrix { get; set; } = Matrix4x4.identity;
+        Matrix4x4? projection, nonJittered;
+        /// <summary>Derived from the field of view, aspect and clip planes until a script sets its own.</summary>
+        public Matrix4x4 projectionMatrix { get => projection ?? Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane); set => projection = value; }
+        public Matrix4x4 nonJitteredProjectionMatrix { get => nonJittered ?? projectionMatrix; set => nonJittered = value; }
+        public void ResetProjectionMatrix() { projection = null; nonJittered = null; }
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
         public float aspect { get; set; } = 16f / 9f;
@@ -35,8 +39,6 @@ namespace UnityEngine
         public int pixelHeight { get; set; } = 1080;
         public bool allowDynamicResolution { get; set; }
         public int cullingMask { get; set; } = -1;
-        public Matrix4x4 projectionMatrix { get; set; } = Matrix4x4.identity;
-        public void ResetProjectionMatrix() => projectionMatrix = Matrix4x4.identity;
         public Vector3 WorldToViewportPoint(Vector3 p)
         {
             var local = Quaternion.Euler(-transform.eulerAngles.x, 0, 0) * (Quaternion.Euler(0, -transform.eulerAngles.y, 0) * (p - transform.position));
