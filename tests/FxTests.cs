@@ -57,12 +57,13 @@ public class FirstPersonTests
         CameraModuleController.Orbit.SetYaw(40f);
         CameraModuleController.TransitionTo(CameraModuleType.ThirdPerson);
         Cfg.FpFovOn.Value = true;
+        Cfg.FpFov.Value = 70f;
         h.Frames(1);
 
         h.Press(KeyCode.F6);
         Assert.Equal(CameraModuleType.FirstPerson, CameraModuleController.CurrentModuleType);
         Assert.Equal(40f, CameraModuleController.FirstPerson.Yaw);
-        Assert.Equal(PureCam.FirstPersonFov(Cfg.FpFov.Value), CameraModuleController.FirstPerson.FovOverride);
+        Assert.Equal(70f, CameraModuleController.FirstPerson.FovOverride);
 
         h.Press(KeyCode.F6);
         Assert.Equal(CameraModuleType.ThirdPerson, CameraModuleController.CurrentModuleType);

@@ -49,10 +49,12 @@ public class LightingTests
         var h = new Host();
         Course(ScriptableObject.CreateInstance<VolumeProfile>());
         Cfg.HazeEnd.Value = 0.5f;
-        h.Frames(2);
+        Cfg.TodSeconds.Value = 0.5f;
+        Assert.True(Tod.Set("Course's own"));   // the course's own time leaves the haze scale at 1
+        h.Frames(60);
         var fog = OwnVolume.Comp<EnvironmentFogOverride>();
         Assert.True(fog.active);
-        Assert.Equal(System.Math.Min(300f, 300f * 0.5f * Tod.State.HazeScale), fog.fogEnd.value, 3);
+        Assert.Equal(150f, fog.fogEnd.value, 3);   // half the scene's 300 m
         Assert.True(fog.fogStart.value <= fog.fogEnd.value && fog.fogStart.value <= 50f);
 
         h.Press(KeyCode.F4);

@@ -46,7 +46,7 @@ public class ToolsTests
         Assert.Contains(h.Log, l => l.StartsWith("comparison set started"));
         Assert.True(h.FramesUntil(() => h.Log.Any(l => l.StartsWith("comparison set done"))));
         string dir = h.Log.Single(l => l.StartsWith("comparison set done")).Substring("comparison set done: ".Length);
-        int pictures = PureTools.CompareSteps(PureTools.TodChoices, PureTools.WeatherNames, LutStore.Entries.Skip(1).Take(Looks.All.Length).Select(e => e.Name).ToList()).Length - 1;
+        const int pictures = 2 + 9 + 5 + 8;   // F4 off and on, Dynamic and 8 times of day, 5 weathers, 8 built-in filters
         Assert.True(h.FramesUntil(() => Directory.Exists(dir) && Directory.GetFiles(dir, "*.png").Length == pictures));
         Assert.Equal((time, weather, filter), (Tod.Choice, WeatherFeature.Current, FiltersFeature.Current));
         h.Call("OnDestroy");
