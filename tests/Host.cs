@@ -37,8 +37,9 @@ sealed class Host
         GraphicsSettings.defaultRenderPipeline = Asset;
         foreach (var f in Rt.Features) f.ForceRestore();   // a fresh process holds nothing of an earlier test's plug-in
         Rt.Features.Clear();
-        foreach (var (type, field) in new[] { (typeof(GrassRings), "down"), (typeof(Fsr3Run), "gateDone") })
+        foreach (var (type, field) in new[] { (typeof(GrassRings), "down"), (typeof(Fsr3Run), "gateDone"), (typeof(WeatherFeature), "startTaken") })
             type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        typeof(WeatherFeature).GetField("kind", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, WeatherKind.Clear);
         foreach (var (type, field) in new[] { (typeof(FxHost), "fx"), (typeof(FxHost), "shaders"), (typeof(FxHost), "computes"), (typeof(Fsr3Run), "said") })
         {
             var held = type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);

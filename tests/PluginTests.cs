@@ -37,7 +37,6 @@ public class WeatherTests
     {
         var h = new Host();
         WindManager.Wind = new Vector3(5f, 0f, 0f);   // half the top speed of 10
-        WeatherFeature.Set("Clear");   // the choice is static and outlives an earlier test's plug-in
         h.Frames(1);
         Assert.Equal("Clear", WeatherFeature.Current);
         Assert.Null(GameObject.Find("SBGVisuals weather"));

@@ -364,6 +364,8 @@ public class ObjectPool<T>
 public class VfxPersistentData : SingletonBehaviour<VfxPersistentData>
 {
     Dictionary<VfxType, ObjectPool<PoolableParticleSystem>> vfxPools = new Dictionary<VfxType, ObjectPool<PoolableParticleSystem>>();
+    /// <summary>The game's pool for one kind of effect.</summary>
+    public ObjectPool<PoolableParticleSystem> Pool(VfxType t) { if (!vfxPools.TryGetValue(t, out var p)) vfxPools[t] = p = new ObjectPool<PoolableParticleSystem>(); return p; }
 }
 
 // HUD panels the HUD size rows scale.

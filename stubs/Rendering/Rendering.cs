@@ -31,6 +31,14 @@ namespace UnityEngine.SceneManagement
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static int sceneCount => loaded.Count;
         public static Scene GetSceneAt(int i) => loaded[i];
+        /// <summary>Host side: the game loads a scene and Unity raises sceneLoaded.</summary>
+        public static void Load(string path, LoadSceneMode mode = LoadSceneMode.Single)
+        {
+            if (mode == LoadSceneMode.Single) loaded.Clear();
+            var s = new Scene { name = System.IO.Path.GetFileNameWithoutExtension(path), path = path };
+            loaded.Add(s);
+            sceneLoaded?.Invoke(s, mode);
+        }
     }
 }
 

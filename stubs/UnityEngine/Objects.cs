@@ -262,6 +262,13 @@ namespace UnityEngine
         public TextureWrapMode wrapMode { get; set; }
         public int mipmapCount { get; set; } = 1;
         public GraphicsFormat graphicsFormat { get; set; }
+        internal static int Chain(int w, int h) => (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(w, h)), 2)) + 1;
+
+        readonly Dictionary<(int, int), object> content = new Dictionary<(int, int), object>();
+        /// <summary>Host side: what one mip of one element holds, as GPU copies left it: the
+        /// (texture, element, mip) it came from, itself until something is copied in.</summary>
+        public object Content(int element, int mip) => content.TryGetValue((element, mip), out var c) ? c : (this, element, mip);
+        internal void CopyFrom(Texture src, int srcElement, int srcMip, int element, int mip) => content[(element, mip)] = src.Content(srcElement, srcMip);
     }
 
     public class Texture2D : Texture
@@ -270,7 +277,7 @@ namespace UnityEngine
         Color[] pixels;
         public TextureFormat format { get; }
         public Texture2D(int w, int h) : this(w, h, TextureFormat.RGBA32, false) { }
-        public Texture2D(int w, int h, TextureFormat f, bool mip, bool linear = false) { width = w; height = h; format = f; pixels = new Color[w * h]; }
+        public Texture2D(int w, int h, TextureFormat f, bool mip, bool linear = false) { width = w; height = h; format = f; pixels = new Color[w * h]; mipmapCount = mip ? Chain(w, h) : 1; }
         public Texture2D(int w, int h, TextureFormat f, int mipCount, bool linear) : this(w, h, f, mipCount > 1, linear) { mipmapCount = mipCount; }
         /// <summary>A stand-in render texture holds no pixels, so what was read stays as it was.</summary>
         public void ReadPixels(Rect r, int x, int y, bool recalculateMipMaps = true) { }
@@ -286,7 +293,7 @@ namespace UnityEngine
     {
         public int depth { get; }
         public TextureFormat format { get; }
-        public Texture2DArray(int w, int h, int depth, TextureFormat f, bool mip) { width = w; height = h; this.depth = depth; format = f; }
+        public Texture2DArray(int w, int h, int depth, TextureFormat f, bool mip) { width = w; height = h; this.depth = depth; format = f; mipmapCount = mip ? Chain(w, h) : 1; }
     }
 
     public struct RenderTextureDescriptor
@@ -399,9 +406,12 @@ namespace UnityEngine
     {
         public static void Blit(Texture src, RenderTexture dst) { }
         public static void Blit(Texture src, RenderTexture dst, Material m, int pass = -1) { }
-        public static void CopyTexture(Texture src, Texture dst) { }
-        public static void CopyTexture(Texture src, int srcElement, Texture dst, int dstElement) { }
-        public static void CopyTexture(Texture src, int srcElement, int srcMip, Texture dst, int dstElement, int dstMip) { }
+        public static void CopyTexture(Texture src, Texture dst) => CopyTexture(src, 0, dst, 0);
+        public static void CopyTexture(Texture src, int srcElement, Texture dst, int dstElement)
+        {
+            for (int mip = 0; mip < src.mipmapCount; mip++) dst.CopyFrom(src, srcElement, mip, dstElement, mip);
+        }
+        public static void CopyTexture(Texture src, int srcElement, int srcMip, Texture dst, int dstElement, int dstMip) => dst.CopyFrom(src, srcElement, srcMip, dstElement, dstMip);
     }
 
     public static class ImageConversion
