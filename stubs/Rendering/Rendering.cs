@@ -151,14 +151,12 @@ namespace UnityEngine.Rendering
         public static AsyncGPUReadbackRequest Request(Texture src, int mip = 0, Action<AsyncGPUReadbackRequest> callback = null)
             => Request(src, mip, GraphicsFormat.R8G8B8A8_UNorm, callback);
         public static AsyncGPUReadbackRequest Request(Texture src, int mip, GraphicsFormat f, Action<AsyncGPUReadbackRequest> callback = null)
-        {
-            var r = AsyncGPUReadbackRequest.Of(src.width, src.height, Bpp(f));
-            callback?.Invoke(r);
-            return r;
-        }
+            => Read(src, Bpp(f), callback);
         public static AsyncGPUReadbackRequest Request(Texture src, int mip, TextureFormat f, Action<AsyncGPUReadbackRequest> callback = null)
+            => Read(src, Bpp(f), callback);
+        static AsyncGPUReadbackRequest Read(Texture src, int bytesPerPixel, Action<AsyncGPUReadbackRequest> callback)
         {
-            var r = AsyncGPUReadbackRequest.Of(src.width, src.height, Bpp(f));
+            var r = AsyncGPUReadbackRequest.Of(src.width, src.height, bytesPerPixel);
             callback?.Invoke(r);
             return r;
         }

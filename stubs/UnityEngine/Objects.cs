@@ -19,7 +19,7 @@ namespace UnityEngine
     public enum RenderTextureSubElement { Color = 0, Depth = 1, Default = 3 }
     public enum AnisotropicFiltering { Disable, Enable, ForceEnable }
     public enum FogMode { Linear = 1, Exponential, ExponentialSquared }
-    public enum ColorSpace { Linear }
+    public enum ColorSpace { Linear = 1 }
     public enum CopyTextureSupport { None = 0, Basic = 1, Copy3D = 2, DifferentTypes = 4, TextureToRT = 8, RTToTexture = 16 }
 
     public class Camera : Behaviour
