@@ -10,16 +10,6 @@ using Xunit;
 /// <summary>The look features, each through Plugin with the little of the game's world it looks for.</summary>
 public class LookTests
 {
-    static Light Sun(float pitch, float yaw = 0f)
-    {
-        var sun = new GameObject("Sun").AddComponent<Light>();
-        sun.type = LightType.Directional;
-        sun.intensity = 2f;
-        sun.transform.rotation = Quaternion.Euler(pitch, yaw, 0f);
-        RenderSettings.sun = sun;
-        return sun;
-    }
-
     static Material Toon(string name, params (string name, ShaderPropertyType type)[] props) =>
         new Material(new Shader("Custom/ToonShader", props)) { name = name };
 
@@ -28,13 +18,6 @@ public class LookTests
         var r = new GameObject(name).AddComponent<MeshRenderer>();
         r.sharedMaterial = m;
         return r;
-    }
-
-    static void Night(Host h)
-    {
-        Cfg.TodSeconds.Value = 0.5f;
-        Assert.True(Tod.Set("Night"));
-        h.Frames(120);
     }
 
     [Fact]
@@ -57,14 +40,14 @@ public class LookTests
     [Fact]
     public void CityWindowsGlowAtNightAndToggleTurnsThemOff()
     {
-        var sun = Sun(50f);
+        var sun = Host.Sun(pitch: 50f);
         SceneManager.Load("Assets/Scenes/Holes/City/City 1.unity");
         var window = Toon("M_Buildings_Windows", ("_EmissiveColor", ShaderPropertyType.Color), ("_EmissiveTex", ShaderPropertyType.Texture));
         window.SetTexture("_EmissiveTex", new Texture2D(4, 4));
         window.SetColor("_EmissiveColor", new Color(1f, 0.5f, 0.25f, 1f));
         var house = Show(window, "House");
         var h = new Host();
-        Night(h);
+        h.TimeOfDay("Night", 120);
         float level = 1f - Tod.OurLum / Tod.StockLum;   // how much the night darkens the game's sun
         Assert.Equal(0.25f, Tod.CityBloom);
         Assert.True(window.IsKeywordEnabled("_EMISSIVEENABLE_ON"));
@@ -81,11 +64,9 @@ public class LookTests
     [Fact]
     public void ALowSunInViewGivesALensFlareAndToggleTakesItAway()
     {
-        var sun = Sun(20f, 180f);   // 20 degrees up, straight ahead of the camera
+        var sun = Host.Sun(pitch: 20f, yaw: 180f);   // 20 degrees up, straight ahead of the camera
         var h = new Host();
-        Cfg.TodSeconds.Value = 0.5f;
-        Assert.True(Tod.Set("Course's own"));
-        h.Frames(90);
+        h.TimeOfDay("Course's own", 90);
         var flare = OwnVolume.Comp<ScreenSpaceLensFlare>();
         Assert.True(flare.active);
         Assert.InRange(flare.intensity.value, 0.05f, 0.5f);   // never above LensFlareIntensity
@@ -100,7 +81,7 @@ public class LookTests
     [Fact]
     public void AnExplosionLightsAPooledLightWhereItPlays()
     {
-        var sun = Sun(50f);
+        var sun = Host.Sun(pitch: 50f);
         var vfx = new GameObject("Vfx").AddComponent<VfxPersistentData>();
         var boom = new GameObject("Explosion").AddComponent<PoolableParticleSystem>();
         boom.transform.position = new Vector3(0f, 5f, 20f);
@@ -185,10 +166,7 @@ public class CameraLookTests
         var hazard = new GameObject("Water").AddComponent<MainOutOfBoundsHazard>();
         MainOutOfBoundsHazard.Type = OutOfBoundsHazard.Water;
         MainOutOfBoundsHazard.Height = 0f;
-        var sun = new GameObject("Sun").AddComponent<Light>();
-        sun.type = LightType.Directional;
-        sun.transform.rotation = Quaternion.Euler(30f, 0f, 0f);
-        RenderSettings.sun = sun;
+        var sun = Host.Sun(1f, 30f);
         var h = new Host(config => File.WriteAllBytes(Path.Combine(config, "..", "plugins", "sbgvisuals.bundle"), new byte[0]));
         GameManager.Camera.transform.position = new Vector3(0f, 10f, 0f);
         Assert.True(Tod.Set("Course's own"));   // the game's own sun

@@ -75,6 +75,25 @@ sealed class Host
         return done();
     }
 
+    /// <summary>The scene's directional light, pitched and turned as given.</summary>
+    public static Light Sun(float intensity = 2f, float pitch = 0f, float yaw = 0f)
+    {
+        var sun = new GameObject("Sun").AddComponent<Light>();
+        sun.type = LightType.Directional;
+        sun.intensity = intensity;
+        sun.transform.rotation = Quaternion.Euler(pitch, yaw, 0f);
+        RenderSettings.sun = sun;
+        return sun;
+    }
+
+    /// <summary>Goes to a time-of-day preset over half a second and runs frames.</summary>
+    public void TimeOfDay(string preset, int frames)
+    {
+        Cfg.TodSeconds.Value = 0.5f;
+        Xunit.Assert.True(Tod.Set(preset));
+        Frames(frames);
+    }
+
     /// <summary>A row of the plug-in's section in this settings menu.</summary>
     public static DropdownOption Row(SettingsMenu menu, string label) =>
         menu.GetComponentsInChildren<DropdownOption>(true).FirstOrDefault(d => d.name == "SBGVisuals " + label);

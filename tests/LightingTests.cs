@@ -49,9 +49,7 @@ public class LightingTests
         var h = new Host();
         Course(ScriptableObject.CreateInstance<VolumeProfile>());
         Cfg.HazeEnd.Value = 0.5f;
-        Cfg.TodSeconds.Value = 0.5f;
-        Assert.True(Tod.Set("Course's own"));   // the course's own time leaves the haze scale at 1
-        h.Frames(60);
+        h.TimeOfDay("Course's own", 60);   // the course's own time leaves the haze scale at 1
         var fog = OwnVolume.Comp<EnvironmentFogOverride>();
         Assert.True(fog.active);
         Assert.Equal(150f, fog.fogEnd.value, 3);   // half the scene's 300 m
@@ -120,13 +118,9 @@ public class SunTests
     [Fact]
     public void ASunColourWrittenInTheConfigFileTintsTheSun()
     {
-        var sun = new GameObject("Sun").AddComponent<Light>();
-        sun.type = LightType.Directional;
-        RenderSettings.sun = sun;
+        var sun = Host.Sun(1f);
         var h = new Host(config => System.IO.File.WriteAllText(System.IO.Path.Combine(config, "com.galverel.sbgvisuals.cfg"), "[03 Lighting]\nSunColor = FF8040FF\n"));
-        Cfg.TodSeconds.Value = 0.5f;
-        Assert.True(Tod.Set("Course's own"));
-        h.Frames(120);
+        h.TimeOfDay("Course's own", 120);
         Assert.Equal((1f, 0.5f, 0.25f), (sun.color.r, (float)System.Math.Round(sun.color.g, 2), (float)System.Math.Round(sun.color.b, 2)));
         Assert.Contains("SunColor = FF8040FF", System.IO.File.ReadAllText(System.IO.Path.Combine(BepInEx.Paths.ConfigPath, "com.galverel.sbgvisuals.cfg")));
         h.Call("OnDestroy");
@@ -136,14 +130,9 @@ public class SunTests
     [Fact]
     public void NightDimsTheSunAndToggleGivesTheGamesSunBack()
     {
-        var sun = new GameObject("Sun").AddComponent<Light>();
-        sun.type = LightType.Directional;
-        sun.intensity = 2f;
-        RenderSettings.sun = sun;
+        var sun = Host.Sun();
         var h = new Host();
-        Cfg.TodSeconds.Value = 0.5f;
-        Assert.True(Tod.Set("Night"));
-        h.Frames(120);
+        h.TimeOfDay("Night", 120);
         Assert.True(sun.intensity < 1f);
 
         h.Press(KeyCode.F4);
@@ -158,10 +147,7 @@ public class BallGlowTests
     [Fact]
     public void TheOwnBallGlowsAsTheNightDeepensAndToggleTakesTheGlowAway()
     {
-        var sun = new GameObject("Sun").AddComponent<Light>();
-        sun.type = LightType.Directional;
-        sun.intensity = 2f;
-        RenderSettings.sun = sun;
+        var sun = Host.Sun();
         var golfer = new GameObject("Player").AddComponent<PlayerGolfer>();
         GameManager.LocalPlayerAsGolfer = golfer;
         golfer.OwnBall = new GameObject("Ball").AddComponent<GolfBall>();
@@ -171,10 +157,8 @@ public class BallGlowTests
         toon.SetColor("_BaseColor", new Color(1f, 0.5f, 0f, 1f));
         mesh.sharedMaterial = toon;
         var h = new Host();
-        Cfg.TodSeconds.Value = 0.5f;
         Cfg.BallGlowStrength.Value = 0.8f;
-        Assert.True(Tod.Set("Night"));
-        h.Frames(120);
+        h.TimeOfDay("Night", 120);
         var block = new MaterialPropertyBlock();
         mesh.GetPropertyBlock(block);
         float level = 0.8f * (1f - Tod.OurLum / Tod.StockLum);   // strength times how much the night darkens the game's sun
