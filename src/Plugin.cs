@@ -272,12 +272,13 @@ namespace SBGVisuals
             try
             {
                 // Runs are stopped and handlers removed before Rt.RestoreAll, so no event reaches
-                // this plugin while restoring.
+                // this plugin while restoring; off first, as F4 does, so no restore re-applies.
                 Bench.Abort("shutdown");
                 Compare.Abort("shutdown");
                 CourseLooks.Flush();
                 Unsubscribe();
                 GrassRings.Shutdown();
+                Rt.On = false;
                 Rt.RestoreAll();
                 SsrMask.Clear();
                 LightPool.Destroy();

@@ -62,6 +62,26 @@ public class LookTests
     }
 
     [Fact]
+    public void ShutdownAfterACityNightGivesTheSunAndWaterBack()
+    {
+        var sun = Host.Sun(intensity: 1.2f, pitch: 50f);
+        var lake = new Material(new Shader("Game/Water", ("_SpecularColor", ShaderPropertyType.Color))) { name = "Lake" };
+        lake.SetColor("_SpecularColor", new Color(0.5f, 0.4f, 0.3f, 1f));
+        SceneManager.Load("Assets/Scenes/Holes/City/City 1.unity");
+        var h = new Host();
+        h.TimeOfDay("Night", 120);
+        Assert.Equal(0.25f, Tod.CityBloom);
+        Assert.NotEqual(1.2f, sun.intensity);
+
+        h.Call("OnDestroy");
+        Assert.Equal(1.2f, sun.intensity);
+        Assert.Equal(Color.white, sun.color);
+        Assert.Equal(new Color(0.5f, 0.4f, 0.3f, 1f), lake.GetColor("_SpecularColor"));
+        SceneManager.Load("Assets/Scenes/Menu.unity");
+        Object.Destroy(sun.gameObject); Object.Destroy(lake);
+    }
+
+    [Fact]
     public void ALowSunInViewGivesALensFlareAndToggleTakesItAway()
     {
         var sun = Host.Sun(pitch: 20f, yaw: 180f);   // 20 degrees up, straight ahead of the camera
