@@ -29,6 +29,30 @@ public class FxTests
     }
 
     [Fact]
+    public void GodRaysStepByQualityAndReflectionsTraceOnTheOpaqueTexture()
+    {
+        AssetBundle.Placeholders["sbgvisuals.bundle"] = new Object[] { new Shader("Hidden/SBGVisuals/GodRays"), new Shader("Hidden/SBGVisuals/SSR") { passCount = 3 } };
+        var sun = Host.Sun(pitch: 20f, yaw: 180f);   // low and straight ahead of the camera
+        var ice = new GameObject("Rink").AddComponent<MeshRenderer>();
+        ice.sharedMaterial = new Material(new Shader("Universal Render Pipeline/Lit")) { name = "Ice" };
+        var h = new Host(config => File.WriteAllBytes(Path.Combine(config, "..", "plugins", "sbgvisuals.bundle"), new byte[0]));
+        Assert.True(h.FramesUntil(() => SsrMask.Ready && h.Graph.Passes.Any(p => p.Name == "SBG SSR composite")));
+        foreach (var name in new[] { "SBG SSR mask", "SBG SSR trace", "SBG SSR composite", "SBG God rays blur", "SBG God rays composite" })
+            Assert.Contains(h.Graph.Passes, p => p.Name == name && p.Ran);
+
+        var rays = (Material)typeof(FxFeature).GetField("Mat", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .GetValue(Rt.Features.OfType<GodRaysFeature>().Single());
+        foreach (var (quality, steps) in new[] { (FxQuality.Low, 16f), (FxQuality.Medium, 24f), (FxQuality.High, 32f) })
+        {
+            Cfg.RaysQ.Value = quality;
+            h.Frames(1);
+            Assert.Equal(steps, rays.GetVector("_SBG_Sun").z);
+        }
+        h.Call("OnDestroy");
+        Object.Destroy(sun.gameObject); Object.Destroy(ice.gameObject);
+    }
+
+    [Fact]
     public void AMissingBundleIsReportedAndTheFxFeaturesStayOff()
     {
         var h = new Host();

@@ -84,6 +84,7 @@ namespace UnityEngine.Rendering.Universal
             var fd = new ContextContainer();
             var cd = fd.Get<UniversalCameraData>();
             float scale = asset != null ? asset.renderScale : 1f;
+            if (Math.Abs(1f - scale) < 0.05f) scale = 1f;   // URP renders a scale this near 1 at 1
             cd.camera = cam;
             cd.renderScale = scale;
             cd.antialiasing = camData.antialiasing;
@@ -102,6 +103,8 @@ namespace UnityEngine.Rendering.Universal
                 foreach (var data in asset.m_RendererDataList)
                     foreach (var f in data.rendererFeatures)
                         if (f.isActive) f.AddRenderPasses(this, ref rendering);
+            if (Queued.Any(p => (p.input & ScriptableRenderPassInput.Color) != 0))   // URP copies the opaque colour when a pass asks for it
+                rd.cameraOpaqueTexture = g.CreateTexture(new TextureDesc(desc.width, desc.height) { colorFormat = desc.graphicsFormat, format = desc.graphicsFormat, name = "_CameraOpaqueTexture" });
             foreach (var p in Queued.OrderBy(p => p.renderPassEvent).ToList()) p.RecordRenderGraph(g, fd);
             g.Execute();
             return g;
