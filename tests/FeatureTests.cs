@@ -187,7 +187,7 @@ public class CameraLookTests
         MainOutOfBoundsHazard.Type = OutOfBoundsHazard.Water;
         MainOutOfBoundsHazard.Height = 0f;
         var sun = Host.Sun(1f, 30f);
-        var h = new Host(config => File.WriteAllBytes(Path.Combine(config, "..", "plugins", "sbgvisuals.bundle"), new byte[0]));
+        var h = new Host(Host.Bundle);
         GameManager.Camera.transform.position = new Vector3(0f, 10f, 0f);
         Assert.True(Tod.Set("Course's own"));   // the game's own sun
         Assert.True(h.FramesUntil(() => h.Graph != null && h.Graph.Passes.Any(p => p.Name == "SBG Water fx" && p.Ran)));
@@ -218,7 +218,7 @@ public class TerrainDetailTests
         var terrain = new GameObject("Terrain").AddComponent<Terrain>();
         terrain.materialTemplate = template;
         terrain.terrainData = new TerrainData { terrainLayers = new[] { new TerrainLayer { name = "Grass" }, new TerrainLayer { name = "Bunker Sand" } } };
-        var h = new Host(config => File.WriteAllBytes(Path.Combine(config, "..", "plugins", "sbgvisuals.bundle"), new byte[0]));
+        var h = new Host(Host.Bundle);
         Assert.True(h.FramesUntil(() => h.Log.Contains("A15 sand/snow detail: detail on 1 terrain layer(s)")));
         Assert.Equal<object>(((Texture)detail, 0, 2), normals.Content(1, 0));   // the 256 mip of the 1024 texture
         Assert.Equal<object>(((Texture)normals, 0, 0), normals.Content(0, 0));

@@ -13,7 +13,7 @@ public class FxTests
     {
         AssetBundle.Placeholders["sbgvisuals.bundle"] = new Object[] {
             new Shader("Hidden/SBGVisuals/Outline"), new Shader("Hidden/SBGVisuals/GodRays"), new Shader("Hidden/SBGVisuals/SSR") { passCount = 3 } };
-        var h = new Host(config => File.WriteAllBytes(Path.Combine(config, "..", "plugins", "sbgvisuals.bundle"), new byte[0]));
+        var h = new Host(Host.Bundle);
         var queued = GameManager.Camera.GetUniversalAdditionalCameraData().scriptableRenderer.Queued;
         Assert.True(h.FramesUntil(() => h.Log.Contains("shader bundle loaded: 3 shader(s)")));
         h.Frames(2);
@@ -35,7 +35,7 @@ public class FxTests
         var sun = Host.Sun(pitch: 20f, yaw: 180f);   // low and straight ahead of the camera
         var ice = new GameObject("Rink").AddComponent<MeshRenderer>();
         ice.sharedMaterial = new Material(new Shader("Universal Render Pipeline/Lit")) { name = "Ice" };
-        var h = new Host(config => File.WriteAllBytes(Path.Combine(config, "..", "plugins", "sbgvisuals.bundle"), new byte[0]));
+        var h = new Host(Host.Bundle);
         Assert.True(h.FramesUntil(() => SsrMask.Ready && h.Graph.Passes.Any(p => p.Name == "SBG SSR composite")));
         foreach (var name in new[] { "SBG SSR mask", "SBG SSR trace", "SBG SSR composite", "SBG God rays blur", "SBG God rays composite" })
             Assert.Contains(h.Graph.Passes, p => p.Name == name && p.Ran);

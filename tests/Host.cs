@@ -54,6 +54,9 @@ sealed class Host
         Call("Start");
     }
 
+    /// <summary>A start step that puts a blank sbgvisuals.bundle beside the plug-in; AssetBundle.Placeholders holds its art.</summary>
+    public static void Bundle(string config) => File.WriteAllBytes(Path.Combine(config, "..", "plugins", "sbgvisuals.bundle"), new byte[0]);
+
     public void Call(string message) => typeof(Plugin).GetMethod(message, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Plugin, null);
 
     public void Frames(int n)

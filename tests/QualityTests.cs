@@ -67,7 +67,7 @@ public class Fsr3Tests
 {
     static Host Start(string quality) => new Host(config =>
     {
-        System.IO.File.WriteAllBytes(System.IO.Path.Combine(config, "..", "plugins", "sbgvisuals.bundle"), new byte[0]);
+        Host.Bundle(config);
         System.IO.File.WriteAllText(System.IO.Path.Combine(config, "com.galverel.sbgvisuals.cfg"), "[01 Quality]\n" + quality);
     });
 
@@ -104,7 +104,7 @@ public class Fsr3Tests
     public void Fsr3IsRefusedWithTheNamesOfTheComputeShadersTheBundleLacks()
     {
         AssetBundle.Placeholders["sbgvisuals.bundle"] = new Object[0];
-        var h = new Host(config => System.IO.File.WriteAllBytes(System.IO.Path.Combine(config, "..", "plugins", "sbgvisuals.bundle"), new byte[0]));
+        var h = new Host(Host.Bundle);
         Cfg.Upscaler.Value = UpscalerChoice.FSR3;
         Assert.True(h.FramesUntil(() => h.Log.Contains("shader bundle loaded: 0 shader(s)")));
         h.Frames(3);
