@@ -83,7 +83,7 @@ internal sealed class AoGrassFeature : Feature
     {
         try
         {
-            var prop = typeof(GameManager).GetProperty("LocalPlayerAsGolfer", Any);
+            var prop = typeof(GameManager).GetProperty("LocalPlayerAsGolfer", Any | BindingFlags.Static);
             if (prop?.GetValue(null) is not Component player) return;
             var tag = new ShaderTagId("LightMode");
             var seen = new HashSet<Shader>();

@@ -170,10 +170,10 @@ namespace SBGVisuals
             new Look(VfxType.IMPACT,                 1.00f, 0.55f, 0.20f,  2.5f,7f, 0f,    0.10f, 0.9f),
             new Look(VfxType.EXPLOSION_AFTERMATH,    1.00f, 0.60f, 0.25f,  9f, 16f, 0.7f,  0.03f, 1.5f),
             new Look(VfxType.LIGHT_CAPSULE,          0.55f, 0.80f, 1.00f,  3f,  7f, 0.25f, 0.03f, 1f),
-            new Look(VfxType.LIGHTNING_STRIKE,       0.50f, 0.80f, 1.00f,  6f, 12f, 0.5f,  0.04f, 1.3f),
+            new Look(VfxType.GUIDED_MISSILE_LAUNCH,  0.50f, 0.80f, 1.00f,  6f, 12f, 0.5f,  0.04f, 1.3f),
             new Look(VfxType.LIGHTNING_BOLT,         0.55f, 0.80f, 1.00f,  2f,  6f, 0f,    0.10f, 0.9f),
             new Look(VfxType.TORCH_DAMAGE,           1.00f, 0.55f, 0.20f,  2.5f,7f, 0f,    0.10f, 0.9f),
-            new Look(VfxType.GUIDED_MISSILE_LAUNCH,  0.80f, 0.85f, 1.00f, 14f, 40f, 0.5f,  0.01f, 2f, true),
+            new Look(VfxType.LIGHTNING_STRIKE,       0.80f, 0.85f, 1.00f, 14f, 40f, 0.5f,  0.01f, 2f, true),
             new Look(VfxType.TACTICAL_NUKE_EXPLOSION,0.70f, 0.85f, 1.00f,  4f,  9f, 0.15f, 0.02f, 1f)
         };
 

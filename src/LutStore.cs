@@ -36,6 +36,7 @@ namespace SBGVisuals
         static volatile string[] errors = Array.Empty<string>();
         static volatile LutBuilt built;
         static int req;
+        static readonly object gate = new object();
 
         public static LutEntry[] Entries { get { return entries; } }
         public static string[] Errors { get { return errors; } }
@@ -90,15 +91,17 @@ namespace SBGVisuals
         public static void Request(LutEntry e, int size)
         {
             // Each request gets a higher id.
-            int id = Interlocked.Increment(ref req);
+            int id;
+            lock (gate) id = ++req;
             Task.Run(delegate
             {
                 LutBuilt b;
                 // A failed build is still published, with Error set and no pixels.
                 try { b = new LutBuilt { Entry = e, Size = size, Px = CubeLut.Resample(e.Table, size) }; }
                 catch (Exception ex) { b = new LutBuilt { Entry = e, Size = size, Error = ex.GetType().Name + ": " + ex.Message }; }
-                // Published only if no newer request began. Older results are dropped.
-                if (id == Volatile.Read(ref req)) built = b;
+                // Published only if no newer request began. Older results are dropped; the lock keeps
+                // a newer request from starting between the check and the write.
+                lock (gate) if (id == req) built = b;
             });
         }
 

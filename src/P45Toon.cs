@@ -142,7 +142,7 @@ internal sealed class SunSkyFeature : Feature
                     Put(st, sky, "_SunScatterIntensity", sky.GetFloat("_SunScatterIntensity"), s => s * (1 - .8 * stars) * Mathf.Min(1.5f, glow), v => sky.SetFloat("_SunScatterIntensity", (float)v));
             }
 
-            if (sun != null && sky.HasProperty("_SunDirection") && ((tod.Active && tod.ElevW > .001f) || Tracked(sky, "_SunDirection.r")))
+            if (sun != null && sky.HasProperty("_SunDirection") && ((tod.Active && tod.ElevW > .001f) || Tracked(sky, "_SunDirection.x")))
             {
                 Vector3 d = Tod.DiscDirection(sun);
                 var c = sky.GetVector("_SunDirection");

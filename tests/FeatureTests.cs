@@ -116,8 +116,24 @@ public class LookTests
 
         h.Frames(60);   // the flash is over
         Assert.False(light.enabled);
+
+        var strike = new GameObject("Strike").AddComponent<PoolableParticleSystem>();
+        var missile = new GameObject("Missile").AddComponent<PoolableParticleSystem>();
+        vfx.Pool(VfxType.LIGHTNING_STRIKE).Return(strike);
+        vfx.Pool(VfxType.GUIDED_MISSILE_LAUNCH).Return(missile);
+        h.Frames(40);   // the pools are scanned again
+        strike.Play();
+        h.Frames(3);
+        Assert.True(light.enabled);
+        Assert.Equal(new Vector3(0f, 15f, 0f), light.transform.position);   // the strike's flash hangs above where it hits
+        h.Frames(60);
+        Cfg.LightningOn.Value = false;   // only the strikes go dark
+        missile.Play();
+        h.Frames(3);
+        Assert.True(light.enabled);
+        Assert.Equal(Vector3.zero, light.transform.position);
         h.Call("OnDestroy");
-        foreach (var o in new Component[] { sun, vfx, boom }) Object.Destroy(o.gameObject);
+        foreach (var o in new Component[] { sun, vfx, boom, strike, missile }) Object.Destroy(o.gameObject);
     }
 }
 

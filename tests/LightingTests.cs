@@ -131,13 +131,20 @@ public class SunTests
     public void NightDimsTheSunAndToggleGivesTheGamesSunBack()
     {
         var sun = Host.Sun();
+        var sky = new Material(new Shader("Skybox/Game", ("_SunDirection", ShaderPropertyType.Vector)));
+        sky.SetVector("_SunDirection", new Vector4(0f, 1f, 0f, 0f));
+        RenderSettings.skybox = sky;
         var h = new Host();
         h.TimeOfDay("Night", 120);
         Assert.True(sun.intensity < 1f);
+        Assert.NotEqual(1f, sky.GetVector("_SunDirection").y);
 
+        h.TimeOfDay("Course's own", 120);   // no time-of-day elevation: the sky's own sun direction comes back
+        Assert.Equal(new Vector4(0f, 1f, 0f, 0f), sky.GetVector("_SunDirection"));
         h.Press(KeyCode.F4);
         Assert.Equal(2f, sun.intensity);
         h.Call("OnDestroy");
+        RenderSettings.skybox = null;
         Object.Destroy(sun.gameObject);
     }
 }
