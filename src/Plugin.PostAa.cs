@@ -55,7 +55,7 @@ namespace SBGVisuals
             // Entries on camera data other than the current camera's, or when there is no camera,
             // report null.
             return st.AnyDrift((k, n) =>
-                d != null && ReferenceEquals(k, d) ? (double?)(n == "aaq" ? (int)d.antialiasingQuality : (int)d.antialiasing) : null);
+                d != null && ReferenceEquals(k, d) ? (double?)Fsr3Math.AaLiveValue(n, (int)d.antialiasing, (int)d.antialiasingQuality) : null);
         }
     }
 }
