@@ -6,7 +6,7 @@ using UnityEngine.Rendering;
 using UnityEngine.Rendering.RenderGraphModule;
 using UnityEngine.Rendering.Universal;
 
-// An earlier copy of FxFeature, OutlineFeature and GodRaysFeature; the build uses the ones in Fsr3Probe.2.cs.
+// An earlier copy of FxFeature, OutlineFeature and GodRaysFeature; the build uses the ones in FxHost.cs.
 namespace SBGVisuals
 {
     // The shared mechanics of a full-screen effect. Its shader comes from

@@ -13,7 +13,7 @@ using UnityEngine.Rendering.RenderGraphModule;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-// An earlier copy of FxHost and its pass types; the build uses the one in Fsr3Probe.2.cs.
+// An earlier copy of FxHost and its pass types; the build uses the one in FxHost.cs.
 namespace SBGVisuals
 {
     internal static class FxHost
