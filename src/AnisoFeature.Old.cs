@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace SBGVisuals
 {
-    // A3 - anisotropic filtering: the global mode, the global level limits, and trilinear
+    // Anisotropic filtering: the global mode, the global level limits, and trilinear
     // filtering on the textures of every Terrain's material template.
 
     internal sealed class AnisoFeature : Feature

@@ -10,7 +10,7 @@ using UnityEngine.Rendering.Universal;
 
 namespace SBGVisuals;
 
-/// <summary>C5: grass does not receive AO</summary>
+/// <summary>Grass does not receive AO</summary>
 /// <remarks>
 /// HTrace reads its AO input from the camera depth texture. Terrain grass materials move to
 /// a queue of their own, and just before HTrace's gbuffer pass (event 300) the camera depth

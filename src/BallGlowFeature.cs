@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace SBGVisuals;
 
-/// <summary>C4: ball glows in the dark using the stock emissive layer</summary>
+/// <summary>Ball glows in the dark using the stock emissive layer</summary>
 internal sealed class BallGlowFeature : Feature
 {
     private readonly EmissiveEdits edits = new();

@@ -3,7 +3,7 @@ using UnityEngine.Rendering;
 
 namespace SBGVisuals;
 
-/// <summary>D2: fading trail behind the own ball</summary>
+/// <summary>Fading trail behind the own ball</summary>
 internal sealed class BallTrailFeature : Feature
 {
     private GameObject? go;

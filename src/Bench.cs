@@ -140,7 +140,7 @@ namespace SBGVisuals
             var target = Application.targetFrameRate;
             var capped = vsync > 0 || target > 0;
             var sb = new StringBuilder();
-            sb.Append("# SBGVisuals ").Append("0.9.1").Append(" FPS test, ").Append(seconds)
+            sb.Append("# SBGVisuals ").Append(Rt.Version).Append(" FPS test, ").Append(seconds)
               .Append(" s per step (first second discarded), ")
               .Append(Screen.width).Append('x').Append(Screen.height).Append('\n');
             sb.Append("# vSyncCount=").Append(vsync).Append(" targetFrameRate=").Append(target)

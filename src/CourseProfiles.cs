@@ -82,7 +82,7 @@ namespace SBGVisuals
         public static void Set(VolumeParameter<float> p, bool on, float v) { if (on) p.Override(v); else p.overrideState = false; }
     }
 
-    // A7: contrast, saturation, exposure, temperature, tint, bloom, vignette, each added on
+    // Colour grading: contrast, saturation, exposure, temperature, tint, bloom, vignette, each added on
     // top of the game's own value. The time-of-day exposure bias rides on the user's
     // (never positive) post exposure.
     sealed class GradingFeature : Feature
@@ -130,7 +130,7 @@ namespace SBGVisuals
         protected override void Restore() { OwnVolume.Deactivate<ColorAdjustments>(); OwnVolume.Deactivate<WhiteBalance>(); OwnVolume.Deactivate<Bloom>(); OwnVolume.Deactivate<Vignette>(); }
     }
 
-    // A6: HTrace GTAO, injected after the pipeline's ambient occlusion. Reconstruct Normals
+    // HTrace GTAO, injected after the pipeline's ambient occlusion. Reconstruct Normals
     // is forced on and direct lighting occlusion forced to 0.
     sealed class AoFeature : Feature
     {

@@ -144,7 +144,7 @@ namespace SBGVisuals
     }
 
     // =====================================================================
-    // B1 outlines: an edge detect over the depth texture, drawn onto the
+    // Outlines: an edge detect over the depth texture, drawn onto the
     // camera colour and faded out with distance.
     // =====================================================================
     internal sealed class OutlineFeature : FxFeature
@@ -186,7 +186,7 @@ namespace SBGVisuals
     }
 
     // =====================================================================
-    // B2 volumetric god rays: a half-res radial blur of the opaque copy
+    // Volumetric god rays: a half-res radial blur of the opaque copy
     // toward the sun, tinted with the sun's colour and added onto the
     // camera colour.
     // =====================================================================

@@ -9,7 +9,7 @@ using UnityEngine.Rendering.Universal;
 namespace SBGVisuals
 {
     // =====================================================================
-    // B3 screen-space reflections (v0.4.0). The water renderers SsrMask
+    // Screen-space reflections (v0.4.0). The water renderers SsrMask
     // collects are drawn into a half-res mask; a raymarch then traces
     // reflections off the opaque copy where the mask is set, and the result
     // is blended onto the camera colour.

@@ -374,7 +374,7 @@ namespace SBGVisuals
         }
     }
 
-    /// <summary>B1: outlines off the depth texture, drawn into the camera color before transparents.</summary>
+    /// <summary>Outlines off the depth texture, drawn into the camera color before transparents.</summary>
     internal sealed class OutlineFeature : FxFeature
     {
         private static readonly int LineId = Shader.PropertyToID("_SBG_Line");
@@ -413,7 +413,7 @@ namespace SBGVisuals
         }
     }
 
-    /// <summary>B2: screen-space god rays radial from wherever the sun disc sits on screen.</summary>
+    /// <summary>Screen-space god rays radial from wherever the sun disc sits on screen.</summary>
     internal sealed class GodRaysFeature : FxFeature
     {
         private static readonly int SunId = Shader.PropertyToID("_SBG_Sun");

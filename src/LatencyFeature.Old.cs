@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace SBGVisuals
 {
-    // A12 - maxQueuedFrames: how many frames the CPU may run ahead of the GPU. Fewer queued
+    // maxQueuedFrames: how many frames the CPU may run ahead of the GPU. Fewer queued
     // frames means less input latency.
 
     internal sealed class LatencyFeature : Feature

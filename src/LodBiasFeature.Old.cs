@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace SBGVisuals
 {
-    // A4 - lodBias as a multiple of the stock value. Higher values switch to finer LODs sooner.
+    // lodBias as a multiple of the stock value. Higher values switch to finer LODs sooner.
     // During the flyover the multiplier is raised.
 
     internal sealed class LodBiasFeature : Feature

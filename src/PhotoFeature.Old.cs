@@ -4,7 +4,7 @@ using UnityEngine.Rendering;
 
 namespace SBGVisuals
 {
-    // D3: the game's own Camera Orbit, entered on a key. At the driving range always; after
+    // The game's own Camera Orbit, entered on a key. At the driving range always; after
     // your hole too when photo-after-hole is on.
     sealed class PhotoFeature : Feature
     {

@@ -2,7 +2,7 @@ using UnityEngine.Rendering.Universal;
 
 namespace SBGVisuals
 {
-    // A5 - main light shadow resolution and distance on the URP asset, with the cascade splits
+    // Main light shadow resolution and distance on the URP asset, with the cascade splits
     // rescaled to the new distance. Only applied while the game's quality settings have shadows
     // active; otherwise stock is restored.
 
@@ -105,9 +105,9 @@ namespace SBGVisuals
                 switch (n)
                 {
                     case "res":
-                        return (double?)a.mainLightShadowmapResolution;
+                        return a.mainLightShadowmapResolution;
                     case "dist":
-                        return (double?)a.shadowDistance;
+                        return a.shadowDistance;
                     default:
                         return null;
                 }

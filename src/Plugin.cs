@@ -196,7 +196,7 @@ namespace SBGVisuals
             catch (Exception ex) { Rt.Guard.Run("events", () => { throw ex; }); }
         }
 
-        // VERIFIED: hotkeys live in OnGUI (D7 runs it without On, gameplay input stays untouched).
+        // Hotkeys live in OnGUI (it runs without On, gameplay input stays untouched).
         // OnGUI runs several times a frame; Event.current.Use() keeps the key to one toggle.
         void OnGUI()
         {
@@ -212,7 +212,7 @@ namespace SBGVisuals
             catch (Exception e) { Rt.Guard.Run("toggle key", () => { throw e; }); }
         }
 
-        // VERIFIED: Update is where settings are applied (D7, main thread). This runs while
+        // Update is where settings are applied (main thread). This runs while
         // the timers are paused (pause menu, course-info overlay), so F4 stays live there.
         void Update()
         {
@@ -246,7 +246,7 @@ namespace SBGVisuals
                     if (Rt.On) foreach (var f in Rt.Features) if (f.CheckDrift()) { Rt.ApplyAll("drift in " + f.Name); break; }
                 }
 
-                // A11: reads the camera position, so after drift detection within the same frame
+                // Grass distance reads the camera position, so after drift detection within the same frame
                 Rt.Guard.Run("A11 grass distance", GrassRings.Tick);
                 Rt.Guard.Run("background writer", Bg.Pump);
                 Rt.Guard.Run("keys", Keys.Run);

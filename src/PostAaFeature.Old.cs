@@ -2,7 +2,7 @@ using UnityEngine.Rendering.Universal;
 
 namespace SBGVisuals
 {
-    // A2 - post-process AA (FXAA / SMAA / TAA) and its quality on the game camera.
+    // Post-process AA (FXAA / SMAA / TAA) and its quality on the game camera.
 
     internal sealed class PostAaFeature : Feature
     {

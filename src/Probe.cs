@@ -60,7 +60,7 @@ static class Probe
         // go to their file only.
         bool onlog = seen.Count == 1;
         sb = new StringBuilder(8 * 1024);
-        sb.Append($"PROBE report (SBGVisuals 0.9.1) course '{course}'\n");
+        sb.Append($"PROBE report (SBGVisuals {Rt.Version}) course '{course}'\n");
         Sect("graphics api", () => sb.Append($"{SystemInfo.graphicsDeviceType}, {SystemInfo.graphicsDeviceName}, Unity {Application.unityVersion}\n"));
         Sect("URP assets per quality level", UrpAssets);
         Sect("main camera", MainCamera);

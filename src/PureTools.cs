@@ -337,7 +337,7 @@ namespace SBGVisuals
         public static int? MsaaForStp(int stockMsaa)
         {
             // Stock MSAA of 4 or 8 gives 1; stock 1 or 0 gives null.
-            return stockMsaa > 1 ? 1 : (int?)null;
+            return stockMsaa > 1 ? 1 : null;
         }
 
         // The reasons STP yields to the driver's own scaling, in report order.

@@ -27,7 +27,7 @@ namespace SBGVisuals
         public static readonly object Global = new object();
     }
 
-    // A3 anisotropic: forces anisotropic filtering on, sets the global limits to
+    // Anisotropic filtering: forces anisotropic filtering on, sets the global limits to
     // the configured level and puts the terrains' texture arrays on trilinear.
     internal sealed class AnisoFeature : Feature
     {
@@ -106,7 +106,7 @@ namespace SBGVisuals
         }
     }
 
-    // A12 low latency: the queued frame count.
+    // Low latency: the queued frame count.
     internal sealed class LatencyFeature : Feature
     {
         readonly StockStore st = new StockStore();
@@ -135,7 +135,7 @@ namespace SBGVisuals
         public override bool Drift() { return st.AnyDrift((k, n) => QualitySettings.maxQueuedFrames); }
     }
 
-    // A4 LOD bias: live on the flyover's close-up slider.
+    // LOD bias: live on the flyover's close-up slider.
     internal sealed class LodBiasFeature : Feature
     {
         readonly StockStore st = new StockStore();

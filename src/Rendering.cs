@@ -14,7 +14,7 @@ using AAQRaw = UnityEngine.Rendering.Universal.AntialiasingQuality;
 
 namespace SBGVisuals
 {
-    // A1 render scale: the URP asset's render scale, held at stock while
+    // Render scale: the URP asset's render scale, held at stock while
     // stealth is active.
     internal sealed class RenderScaleFeature : Feature
     {
@@ -55,11 +55,11 @@ namespace SBGVisuals
             UniversalRenderPipelineAsset a = Urp.Asset;
             // Only the entry keyed by the asset that is active now is compared; every other entry
             // yields null.
-            return st.AnyDrift((k, n) => k == a && a != null ? (double?)a.renderScale : null);
+            return st.AnyDrift((k, n) => k == a && a != null ? a.renderScale : null);
         }
     }
 
-    // A2 post AA: FXAA/SMAA/TAA on the game camera via UniversalAdditionalCameraData.
+    // Post AA: FXAA/SMAA/TAA on the game camera via UniversalAdditionalCameraData.
     internal sealed class PostAaFeature : Feature
     {
         readonly StockStore st = new StockStore();

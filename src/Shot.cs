@@ -132,7 +132,7 @@ namespace SBGVisuals {
     }
   }
 
-  // E1: step through the times of day, weathers and filters on one unchanged scene and
+  // Step through the times of day, weathers and filters on one unchanged scene and
   // write a labelled PNG per step, then put the player's settings back.
   internal static class Compare {
     static CompareStep[] steps;

@@ -6,7 +6,7 @@ using BepInEx.Configuration;
 using UnityEngine;
 
 namespace SBGVisuals {
-  // B3: the reflective material slots collected once (matched by material or shader name,
+  // The reflective material slots collected once (matched by material or shader name,
   // players excluded), the nearest visible ones picked every 0.1 s.
   internal static class SsrMask {
     const double BudgetMs = 0.5;       // per-tick cap while the scan is still running

@@ -9,7 +9,7 @@ using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 
 /// <summary>
-/// A8 sun and sky: scales the sun light, tints the skybox material and scales the ambient probe.
+/// Sun and sky: scales the sun light, tints the skybox material and scales the ambient probe.
 /// </summary>
 internal sealed class SunSkyFeature : Feature
 {
@@ -313,12 +313,12 @@ internal sealed class SunSkyFeature : Feature
     {
         var sun = RenderSettings.sun;
         // Only the current sun's intensity is compared for drift.
-        return st.AnyDrift((k, n) => k is Light l && l == sun && n == "i" ? (double?)l.intensity : null);
+        return st.AnyDrift((k, n) => k is Light l && l == sun && n == "i" ? l.intensity : null);
     }
 }
 
 /// <summary>
-/// A9 toon material: scales the shade and specular colors of Custom/ToonShader materials, scanning the
+/// Toon material: scales the shade and specular colors of Custom/ToonShader materials, scanning the
 /// scene's renderers in small per-frame slices.
 /// </summary>
 internal sealed class ToonFeature : Feature

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.Rendering;
 
 namespace SBGVisuals {
-  // A15: copies a sand/snow detail texture into the matching slices of the terrain normal
+  // Copies a sand/snow detail texture into the matching slices of the terrain normal
   // array, keeping a backup of each slice so Restore can put it back.
   sealed class TerrainDetailFeature : Feature {
     public override string Name => "A15 sand/snow detail";

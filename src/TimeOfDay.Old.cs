@@ -5,7 +5,7 @@ using un = UnityEngine.Rendering.Universal;
 
 namespace SBGVisuals;
 
-// C1. Owns the time-of-day state. The presets live in PureLight so they can be tested
+// Owns the time-of-day state. The presets live in PureLight so they can be tested
 // outside Unity.
 internal static class Tod
 {
@@ -193,7 +193,7 @@ internal static class Tod
     }
 }
 
-// C1. Drives the time of day.
+// Drives the time of day.
 internal sealed class TodFeature : Feature
 {
     public override string Name => "C1 time of day";

@@ -12,12 +12,12 @@ using UnityEngine.Rendering;
 
 namespace SBGVisuals;
 
-// C1: one time-of-day control that moves the sun and the sky together, so the light, the
+// One time-of-day control that moves the sun and the sky together, so the light, the
 // disc and the sky gradient always agree with each other.
 //
 // Owns the single evolving state (Cur) and the eased blend between two of its endpoints;
-// every other part reads Tod.State instead of rebuilding it, which is what keeps C1 and
-// the sky in step.
+// every other part reads Tod.State instead of rebuilding it, which is what keeps the time of
+// day and the sky in step.
 internal static class Tod
 {
     // Preset index to blend to
@@ -261,7 +261,7 @@ internal static class Tod
         return true;
     }
 
-    // Where C1's own sun disc should sit: the stock light's direction before we have lit
+    // Where the time of day's own sun disc should sit: the stock light's direction before we have lit
     // the sun or while the state carries no elevation weight.
     public static Vector3 DiscDirection(Light sun)
     {

@@ -15,7 +15,7 @@ using UnityEngine.Rendering.Universal;
 
 namespace SBGVisuals;
 
-// A16: WHICH upscaler URP renders the scene with. Each Apply writes the plan
+// Which upscaler URP renders the scene with. Each Apply writes the plan
 // (UpscalerMath.Plan) onto the URP asset, keeping the stock values so Restore can put
 // them back and Drift can notice the game changing them.
 internal sealed class UpscalerFeature : Feature
@@ -211,7 +211,7 @@ internal sealed class UpscalerFeature : Feature
         // live value; the others are read in Put's encodings.
         return st.AnyDrift((u, name) => u != a || a == null ? null : name switch
         {
-            "filter" => (double)(int)a.upscalingFilter,
+            "filter" => (int)a.upscalingFilter,
             "fsro" => a.fsrOverrideSharpness ? 1 : 0,
             "fsrs" => a.fsrSharpness,
             "msaa" => a.msaaSampleCount,

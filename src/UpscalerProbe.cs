@@ -14,7 +14,7 @@ using UnityEngine.Rendering.Universal;
 
 namespace SBGVisuals;
 
-// A16: after a settings change, logs once what URP actually resolved for the main camera
+// After a settings change, logs once what URP actually resolved for the main camera
 // (whether STP is enabled, the filter, AA, scale, MSAA and target size). Armed on settings
 // change, 4 frames, off when the switch goes off: not a permanent log spammer.
 internal static class UpscalerProbe

@@ -8,7 +8,7 @@ using UnityEngine.Rendering.Universal;
 
 namespace SBGVisuals;
 
-// A13. Scales colour and float properties on the water materials by factors from the config.
+// Scales colour and float properties on the water materials by factors from the config.
 // Properties a shader does not declare are skipped.
 internal sealed class WaterFeature : Feature
 {
@@ -161,7 +161,7 @@ internal sealed class WaterFeature : Feature
     }
 }
 
-// D3. A world-space XZ glint on the water, driven by the directional Light.
+// A world-space XZ glint on the water, driven by the directional Light.
 internal sealed class WaterFxFeature : FxFeature
 {
     public override string Name => "D3 water fx";
