@@ -73,7 +73,7 @@ namespace SBGVisuals
     /// <summary>
     /// Writes one parameter of the mod's own volume, keeping the game's value when unused.
     /// </summary>
-    static class Vp
+    static class VolumeParam
     {
         /// <summary>
         /// Off clears the override instead of writing a value, so the parameter no longer
@@ -111,15 +111,15 @@ namespace SBGVisuals
             // Each parameter combines the game's value with the user's offset through Pure.Add,
             // within that parameter's range (contrast -100..100, exposure -5..5, bloom 0..10). The
             // default is used when no profile overrides it.
-            Vp.Set(ca.contrast, Nz(ct), Pure.Add(CourseProfiles.Float<ColorAdjustments>(x => x.contrast, 0f), ct, -100f, 100f));
-            Vp.Set(ca.saturation, Nz(sat), Pure.Add(CourseProfiles.Float<ColorAdjustments>(x => x.saturation, 0f), sat, -100f, 100f));
-            Vp.Set(ca.postExposure, Nz(ex), Pure.Add(CourseProfiles.Float<ColorAdjustments>(x => x.postExposure, 0f), ex, -5f, 5f));
-            Vp.Set(wb.temperature, Nz(wbt), Pure.Add(CourseProfiles.Float<WhiteBalance>(x => x.temperature, 0f), wbt, -100f, 100f));
-            Vp.Set(wb.tint, Nz(wti), Pure.Add(CourseProfiles.Float<WhiteBalance>(x => x.tint, 0f), wti, -100f, 100f));
-            Vp.Set(bl.intensity, Nz(bli), Pure.Add(CourseProfiles.Float<Bloom>(x => x.intensity, 0f), bli, 0f, 10f));
+            VolumeParam.Set(ca.contrast, Nz(ct), Pure.Add(CourseProfiles.Float<ColorAdjustments>(x => x.contrast, 0f), ct, -100f, 100f));
+            VolumeParam.Set(ca.saturation, Nz(sat), Pure.Add(CourseProfiles.Float<ColorAdjustments>(x => x.saturation, 0f), sat, -100f, 100f));
+            VolumeParam.Set(ca.postExposure, Nz(ex), Pure.Add(CourseProfiles.Float<ColorAdjustments>(x => x.postExposure, 0f), ex, -5f, 5f));
+            VolumeParam.Set(wb.temperature, Nz(wbt), Pure.Add(CourseProfiles.Float<WhiteBalance>(x => x.temperature, 0f), wbt, -100f, 100f));
+            VolumeParam.Set(wb.tint, Nz(wti), Pure.Add(CourseProfiles.Float<WhiteBalance>(x => x.tint, 0f), wti, -100f, 100f));
+            VolumeParam.Set(bl.intensity, Nz(bli), Pure.Add(CourseProfiles.Float<Bloom>(x => x.intensity, 0f), bli, 0f, 10f));
             // Scatter falls back to 0.7 rather than 0 when neither profile sets it.
-            Vp.Set(bl.scatter, Nz(bls), Pure.Add(CourseProfiles.Float<Bloom>(x => x.scatter, 0.7f), bls, 0f, 1f));
-            Vp.Set(vi.intensity, Nz(vin), Pure.Add(CourseProfiles.Float<Vignette>(x => x.intensity, 0f), vin, 0f, 1f));
+            VolumeParam.Set(bl.scatter, Nz(bls), Pure.Add(CourseProfiles.Float<Bloom>(x => x.scatter, 0.7f), bls, 0f, 1f));
+            VolumeParam.Set(vi.intensity, Nz(vin), Pure.Add(CourseProfiles.Float<Vignette>(x => x.intensity, 0f), vin, 0f, 1f));
             if (Cfg.BloomHq.Value) bl.highQualityFiltering.Override(true); else bl.highQualityFiltering.overrideState = false;
             // Activate and refresh only after every parameter is written.
             ca.active = wb.active = bl.active = vi.active = true; OwnVolume.Refresh();

@@ -276,10 +276,9 @@ namespace SBGVisuals
                     // A for-loop variable is shared by every closure, so k is copied per
                     // iteration.
                     int kind = k;
-                    PoolableParticleSystem p = ps;
-                    Action h = () => Rt.Guard.Run(Name, () => Played(p, kind));
-                    p.ParticlesPlayed += h;
-                    hooked[p] = h;
+                    Action h = () => Rt.Guard.Run(Name, () => Played(ps, kind));
+                    ps.ParticlesPlayed += h;
+                    hooked[ps] = h;
                 }
             }
         }

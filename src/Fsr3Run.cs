@@ -622,36 +622,35 @@ namespace SBGVisuals
                 if (c == null) throw new InvalidOperationException("the FSR context is gone");
                 cb = CommandBufferHelpers.GetNativeCommandBuffer(ctxg.cmd);
                 RenderTargetIdentifier rti;
-                // Locally, superior names the shared desc object.
-                rti = d.Color; Fsr3Upscaler.DispatchDescription superior = desc;
-                superior.Color = new ResourceView(rti, RenderTextureSubElement.Default);
-                rti = d.Depth; superior.Depth = new ResourceView(rti, d.DepthIsDepthFormat ? RenderTextureSubElement.Depth : RenderTextureSubElement.Default);
-                rti = d.Motion; superior.MotionVectors = new ResourceView(rti, RenderTextureSubElement.Default);
-                rti = d.Output; superior.Output = new ResourceView(rti, RenderTextureSubElement.Default);
+                rti = d.Color;
+                desc.Color = new ResourceView(rti, RenderTextureSubElement.Default);
+                rti = d.Depth; desc.Depth = new ResourceView(rti, d.DepthIsDepthFormat ? RenderTextureSubElement.Depth : RenderTextureSubElement.Default);
+                rti = d.Motion; desc.MotionVectors = new ResourceView(rti, RenderTextureSubElement.Default);
+                rti = d.Output; desc.Output = new ResourceView(rti, RenderTextureSubElement.Default);
                 // No exposure texture is given, because auto exposure is on, and no reactive or
                 // transparency mask is given.
-                superior.Exposure = ResourceView.Unassigned;
-                superior.Reactive = ResourceView.Unassigned;
-                superior.TransparencyAndComposition = ResourceView.Unassigned;
-                superior.JitterOffset = new Vector2(d.Jx, d.Jy);
-                superior.MotionVectorScale = new Vector2(d.MvX, d.MvY);
-                superior.RenderSize = new Vector2Int(d.RenderW, d.RenderH);
-                superior.UpscaleSize = new Vector2Int(d.DisplayW, d.DisplayH);
-                superior.Sharpness = d.Sharpness;
-                superior.EnableSharpening = Fsr3Rules.Sharpening(d.Sharpness);
-                superior.FrameTimeDelta = d.Dt;
+                desc.Exposure = ResourceView.Unassigned;
+                desc.Reactive = ResourceView.Unassigned;
+                desc.TransparencyAndComposition = ResourceView.Unassigned;
+                desc.JitterOffset = new Vector2(d.Jx, d.Jy);
+                desc.MotionVectorScale = new Vector2(d.MvX, d.MvY);
+                desc.RenderSize = new Vector2Int(d.RenderW, d.RenderH);
+                desc.UpscaleSize = new Vector2Int(d.DisplayW, d.DisplayH);
+                desc.Sharpness = d.Sharpness;
+                desc.EnableSharpening = Fsr3Rules.Sharpening(d.Sharpness);
+                desc.FrameTimeDelta = d.Dt;
                 // Pre-exposure, metres per unit and velocity factor are all fixed at 1.
-                superior.PreExposure = 1f;
-                superior.Reset = d.Reset;
-                superior.CameraNear = d.Near;
-                superior.CameraFar = d.Far;
-                superior.CameraFovAngleVertical = d.Fov;
-                superior.ViewSpaceToMetersFactor = 1f;
-                superior.VelocityFactor = 1f;
-                c.Dispatch(superior, cb);
+                desc.PreExposure = 1f;
+                desc.Reset = d.Reset;
+                desc.CameraNear = d.Near;
+                desc.CameraFar = d.Far;
+                desc.CameraFovAngleVertical = d.Fov;
+                desc.ViewSpaceToMetersFactor = 1f;
+                desc.VelocityFactor = 1f;
+                c.Dispatch(desc, cb);
                 // later passes read _ScreenSize for the display-size target
                 ctxg.cmd.SetGlobalVector(ScreenSizeId, new Vector4(d.DisplayW, d.DisplayH, 1f / d.DisplayW, 1f / d.DisplayH));
-                if (Fsr3Debug.On) Fsr3Debug.OnDispatched(c, d, superior);
+                if (Fsr3Debug.On) Fsr3Debug.OnDispatched(c, d, desc);
             }
             catch (Exception e)
             {

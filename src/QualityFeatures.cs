@@ -46,10 +46,9 @@ namespace SBGVisuals
 
         protected override void Apply()
         {
-            // 2 is AnisotropicFiltering.ForceEnable; the stock mode goes under Urp.Global with the
-            // name "aniso".
+            // The stock mode goes under Urp.Global with the name "aniso".
             Feature.Put(st, Urp.Global, "aniso", (int)QualitySettings.anisotropicFiltering,
-                _ => 2,
+                _ => (int)AnisotropicFiltering.ForceEnable,
                 v => QualitySettings.anisotropicFiltering = (AnisotropicFiltering)(int)v);
             // The configured level is clamped to 2..16 and used as both the minimum and the
             // maximum limit.
@@ -67,9 +66,9 @@ namespace SBGVisuals
                     if (!m.HasTexture(slot)) continue;
                     Texture tex = m.GetTexture(slot);
                     if (tex == null) continue;
-                    // 2 is FilterMode.Trilinear; each texture is its own owner key.
+                    // Each texture is its own owner key.
                     Feature.Put(st, tex, "filter", (int)tex.filterMode,
-                        _ => 2,
+                        _ => (int)FilterMode.Trilinear,
                         v => tex.filterMode = (FilterMode)(int)v);
                 }
             }
