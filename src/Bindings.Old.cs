@@ -249,8 +249,8 @@ namespace SBGVisuals
             r.AddRange(MenuBindings());
             r.AddRange(ToolsBindings());
             r.AddRange(WindBindings());
-            r.AddRange(PhaseD2Bindings());
-            r.AddRange(PhaseD3Bindings());
+            r.AddRange(PlayerViewBindings());
+            r.AddRange(WaterFoamBindings());
             return r;
         }
 
@@ -662,7 +662,7 @@ namespace SBGVisuals
         /// localPosition is read once per module, before any zoom, so the stored value is the
         /// unzoomed position. The railgun zoom is the only other caller of SetLocalPosition.
         /// </summary>
-        private static System.Collections.Generic.IEnumerable<Binding> PhaseD2Bindings()
+        private static System.Collections.Generic.IEnumerable<Binding> PlayerViewBindings()
         {
             // FOV clarity: the first-person camera module's position and FOV
             // override members.
@@ -733,7 +733,7 @@ namespace SBGVisuals
         /// Covers the water effect: the terrain height map nearest the camera, the water material's
         /// queue and the sun level, all read only except the plugin's own material.
         /// </summary>
-        private static System.Collections.Generic.IEnumerable<Binding> PhaseD3Bindings()
+        private static System.Collections.Generic.IEnumerable<Binding> WaterFoamBindings()
         {
             // Water effect: the terrain height map nearest the camera, the water
             // material's queue and the sun level, all read-only.

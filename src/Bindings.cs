@@ -244,10 +244,9 @@ public static class Bindings
 		b.AddRange(MenuBindings());
 		b.AddRange(ToolsBindings());
 		b.AddRange(WindBindings());
-		// Both groups are appended by their method names as they stand; their contents are camera,
-		// player, trail, terrain and material entries described at each method.
-		b.AddRange(PhaseD2Bindings());
-		b.AddRange(PhaseD3Bindings());
+		// Camera, player, trail, terrain and material entries, described at each method.
+		b.AddRange(PlayerViewBindings());
+		b.AddRange(WaterFoamBindings());
 		b.AddRange(UpscalerBindings());
 		b.AddRange(Fsr3ProbeBindings());
 		// The FSR 3 group goes last, right after its probe group, so its entries end the list.
@@ -560,7 +559,7 @@ public static class Bindings
 		// record the SetVector and GetVector calls on a property block.
 		yield return new Binding(GA, "TerrainGrassRenderer", BKind.Field, "renderParams", false, "TerrainGrassRenderer.cs:227 (private, read-only reflection; matProps built :349, _SplatHeight set :368)");
 		yield return new Binding(GA, "TerrainGrassRendererSettings", BKind.Field, "grassHeights", false, "TerrainGrassRendererSettings.cs:16 (stock, read only: also the job's tile filter, GenerateGrassTilePositionsJob.cs:64)");
-		// The terrain module name is a literal here and in PhaseD3Bindings rather than a shared
+		// The terrain module name is a literal here and in WaterFoamBindings rather than a shared
 		// constant.
 		yield return new Binding("UnityEngine.TerrainModule", "UnityEngine.Terrain", BKind.Property, "terrainData", false, "TerrainGrassRenderer.cs:361-363");
 		yield return new Binding("UnityEngine.TerrainModule", "UnityEngine.TerrainData", BKind.Property, "terrainLayers", false, "TerrainGrassRenderer.cs:362-365");
@@ -778,7 +777,7 @@ public static class Bindings
 	/// Entries for the first-person camera module, inventory checks, player visibility and
 	/// cosmetics renderers, a trail renderer, fog colour and the transform root.
 	/// </summary>
-	private static IEnumerable<Binding> PhaseD2Bindings()
+	private static IEnumerable<Binding> PlayerViewBindings()
 	{
 		// Railgun aim zoom.
 		yield return new Binding(GA, "FirstPersonCameraModule", BKind.Field, "localPosition", false, "FirstPersonCameraModule.cs:14 (private, read-only reflection, once per module before any zoom)");
@@ -820,7 +819,7 @@ public static class Bindings
 	}
 
 	// Water foam: the terrain height map, the water material queue and the sun level.
-	private static IEnumerable<Binding> PhaseD3Bindings()
+	private static IEnumerable<Binding> WaterFoamBindings()
 	{
 		// activeTerrains is static on Terrain. The three TerrainData entries after it are instance
 		// properties of the data each terrain holds.

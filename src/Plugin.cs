@@ -15,7 +15,7 @@ using BepInEx.Configuration;
 
 namespace SBGVisuals
 {
-    [BepInPlugin("com.galverel.sbgvisuals", "SBG Visuals", "0.10.1")]
+    [BepInPlugin(Rt.Guid, Rt.Name, "0.10.1")]
     public class Plugin : BaseUnityPlugin
     {
         /// <summary>

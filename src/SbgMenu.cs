@@ -468,7 +468,7 @@ namespace SBGVisuals
                 // Localization components would replace the new texts, so they are removed.
                 StripLocalization(copy);
                 TMP_Text title = copy.GetComponentInChildren<TMP_Text>(true);
-                if (title != null) title.text = "SBG Visuals";
+                if (title != null) title.text = Rt.Name;
                 parent = node;
                 // New rows go after whatever the copied node still holds.
                 index = node.childCount;
