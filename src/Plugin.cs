@@ -246,7 +246,7 @@ namespace SBGVisuals
                     if (Rt.On) foreach (var f in Rt.Features) if (f.CheckDrift()) { Rt.ApplyAll("drift in " + f.Name); break; }
                 }
 
-                // Grass distance reads the camera position, so after drift detection within the same frame
+                // Grass distance reads the camera position, so it runs after drift detection in the same frame.
                 Rt.Guard.Run("A11 grass distance", GrassRings.Tick);
                 Rt.Guard.Run("background writer", Bg.Pump);
                 Rt.Guard.Run("keys", Keys.Run);
